@@ -1,12 +1,4 @@
-using Android.App;
-using Android.Content.PM;
-using Android.OS;
-using static Android.Views.View;
-using Android.Views;
-using Xamarin.Forms.Platform.Android;
-using Android.Runtime;
 using FFImageLoading.Views;
-using Android.Graphics;
 using Color = Xamarin.Forms.Color;
 
 namespace ShopManager

@@ -42,7 +42,7 @@ namespace ShopManager
             _linkUrl = linkUrl;
             _shop = ShopConfig.FindByApiKey(apiKey);
 
-            Title = L10n("Mitteilung");
+            Title = "Mitteilung".L10n();
 
             InitScreen();
 
@@ -57,7 +57,7 @@ namespace ShopManager
         void InitScreen()
         {
             // An empty title falls back to the page title, so the heading is never blank.
-            string _titleNotNull = (_title != "" ? _title : L10n("Mitteilung"));
+            string _titleNotNull = (_title != "" ? _title : "Mitteilung".L10n());
 
             _icon = new Image
             {
@@ -73,7 +73,7 @@ namespace ShopManager
                 BorderColor = Color.FromHex(Settings.colorBorder),
                 BorderWidth = 1,
                 FontSize = 18,
-                Text = L10n("Schließen"),
+                Text = "Schließen".L10n(),
                 Command = new Command((obj) => dismiss())
             };
 

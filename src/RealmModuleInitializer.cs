@@ -1,6 +1,7 @@
 internal class RealmModuleInitializer
 {
     [global::Realms.Preserve]
+    [global::System.Runtime.CompilerServices.ModuleInitializer]
     public static void Initialize()
     {
         // Registers ShopConfig as the only type in the default Realm schema; other model types are

@@ -29,7 +29,7 @@ namespace ShopManager
         {
             // The page title and the heading label inside the stack use the same localized text,
             // so a change to one should be made to the other.
-            Title = L10n("App Einstellungen");
+            Title = "App Einstellungen".L10n();
 
             InitScreen();
         }
@@ -45,7 +45,7 @@ namespace ShopManager
                 BackgroundColor = Color.FromHex(Settings.colorAccent),
                 TextColor = Color.FromHex(Settings.colorTextInverse),
                 BorderWidth = 1,
-                Text = L10n("Schließen"),
+                Text = "Schließen".L10n(),
                 Command = new Command((obj) => dismiss())
             };
 
@@ -53,7 +53,7 @@ namespace ShopManager
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 TextColor = Color.FromHex(Settings.colorText),
-                Text = L10n("Zugriffsschutz mit Fingerabdruck\n(falls unterstützt)"),
+                Text = "Zugriffsschutz mit Fingerabdruck\n(falls unterstützt)".L10n(),
                 FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17
             };
 
@@ -76,7 +76,7 @@ namespace ShopManager
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 TextColor = Color.FromHex(Settings.colorText),
-                Text = L10n("Dark-Mode nie verwenden\n(App-Neustart erforderlich)"),
+                Text = "Dark-Mode nie verwenden\n(App-Neustart erforderlich)".L10n(),
 				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17
             };
 
@@ -102,7 +102,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.End,
                 TextColor = Color.FromHex(Settings.colorText),
-                Text = L10n("App-Version") + ": " + App.GetAppVersion(),
+                Text = "App-Version".L10n() + ": " + App.GetAppVersion(),
                 FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
                 FontAttributes = FontAttributes.Bold,
                 HorizontalTextAlignment = TextAlignment.End
@@ -117,7 +117,7 @@ namespace ShopManager
                 Orientation = StackOrientation.Vertical,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Children = {
-                    new Label { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.Start, Text = L10n("App Einstellungen"), TextColor = Color.FromHex(Settings.colorPrimary), FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17, FontAttributes = FontAttributes.Bold, HeightRequest = 25 },
+                    new Label { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.Start, Text = "App Einstellungen".L10n(), TextColor = Color.FromHex(Settings.colorPrimary), FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17, FontAttributes = FontAttributes.Bold, HeightRequest = 25 },
                     this.Spacer(25),
                     new StackLayout { Orientation = StackOrientation.Vertical, VerticalOptions = LayoutOptions.StartAndExpand, Spacing = 15, Children = {
                         new StackLayout { Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.StartAndExpand, Children = {
