@@ -55,16 +55,21 @@ namespace ShopManager
                 var cell = new ShopCell(_shopList);
                 return cell;
             });
-            // Cells bind to GetTitle, GetName and Type on each ShopConfig in the Shops list.
+            // Cells bind to GetTitle, GetName, Type, TurnoverCurrency and Orders on each ShopConfig in
+            // the Shops list.
             template.SetBinding(ShopCell.TextProperty, "GetTitle");
             template.SetBinding(ShopCell.DetailProperty, "GetName");
             template.SetBinding(ShopCell.TypeProperty, "Type");
+            template.SetBinding(ShopCell.RightProperty, "TurnoverCurrency");
+            template.SetBinding(ShopCell.RightDetailProperty, "Orders");
 
             _shopList = new ListView()
             {
                 BackgroundColor = Color.FromHex(Settings.colorBackgroundListLight),
                 RowHeight = 65,
-                ItemTemplate = template
+                ItemTemplate = template,
+                IsPullToRefreshEnabled = true,
+                RefreshCommand = new Command(() => RefreshShops(_shopList))
             };
 		
             _shopList.ItemsSource = null;

@@ -141,7 +141,7 @@ namespace DeviceStandIn
                 return new MemoryStream(await client.GetByteArrayAsync(uri, cancellationToken));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage on this device");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
 
         public void OpenUriAction(Uri uri) => DeviceSeam.Show("opened URL: " + uri.AbsoluteUri);
 
@@ -158,6 +158,21 @@ namespace DeviceStandIn
         public void QuitApplication() => Environment.Exit(0);
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
+    }
+
+    /// <summary>The app's own storage (the image cache of Xamarin.Forms): a folder under the user's local data.</summary>
+    class AppStorage : IIsolatedStorageFile
+    {
+        static readonly string Root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ShopManager", "storage");
+
+        static string PathOf(string path) => Path.Combine(Root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(PathOf(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(PathOf(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(PathOf(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(PathOf(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(PathOf(path), mode, access, share));
     }
 
     /// <summary>Animations have no frames to draw here.</summary>

@@ -114,8 +114,15 @@ namespace DeviceStandIn
 
         static void Print()
         {
-            foreach (var line in Screen.Draw(_app))
-                Console.WriteLine(line);
+            try
+            {
+                foreach (var line in Screen.Draw(_app))
+                    Console.WriteLine(line);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("! app error: " + e);
+            }
             Console.WriteLine();
         }
 
@@ -211,12 +218,7 @@ namespace DeviceStandIn
                     sw.IsToggled = !sw.IsToggled;
                     break;
                 case "action":
-                    var row = rest.Split(' ')[0];
-                    var name = rest.Substring(row.Length).Trim();
-                    var cell = Find(row, t => t.Row != null).Row;
-                    var item = cell.ContextActions.FirstOrDefault(a => string.Equals(a.Text, name, StringComparison.OrdinalIgnoreCase))
-                        ?? throw new Exception("the row has no action \"" + name + "\"");
-                    ((IMenuItemController)item).Activate();
+                    RunAction(rest);
                     break;
                 case "refresh":
                     var list = Find(rest == "" ? "pull to refresh" : rest, t => t.PullToRefresh != null).PullToRefresh;
@@ -282,6 +284,32 @@ namespace DeviceStandIn
                 default:
                     throw new Exception("unknown command \"" + verb + "\"");
             }
+        }
+
+        /// <summary>"action ROW TEXT": ROW is the row's number or text, TEXT one of its context actions.</summary>
+        static void RunAction(string rest)
+        {
+            var words = rest.Split(' ');
+            for (int n = words.Length - 1; n >= 1; n--)
+            {
+                var name = string.Join(" ", words.Skip(n));
+                Cell cell;
+                try
+                {
+                    cell = Find(string.Join(" ", words.Take(n)), t => t.Row != null).Row;
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+                var item = cell.ContextActions.FirstOrDefault(a => string.Equals(a.Text, name, StringComparison.OrdinalIgnoreCase));
+                if (item != null)
+                {
+                    ((IMenuItemController)item).Activate();
+                    return;
+                }
+            }
+            throw new Exception("no row with the action in \"" + rest + "\"");
         }
 
         /// <summary>The hardware back button: the top modal, else the open menu, else the detail's stack.</summary>

@@ -23,7 +23,7 @@ namespace ZXing.Mobile
 
     public class MobileBarcodeScanner
     {
-        static readonly int[][] CameraSizes = { new[] { 640, 480 }, new[] { 1280, 720 }, new[] { 1920, 1080 }, new[] { 2340, 1080 }, new[] { 4000, 3000 } };
+        static readonly int[][] CameraSizes = { new[] { 640, 480 }, new[] { 1280, 720 }, new[] { 1920, 1080 }, new[] { 2160, 1080 }, new[] { 4000, 3000 } };
 
         public async Task<Result> Scan(MobileBarcodeScanningOptions options)
         {

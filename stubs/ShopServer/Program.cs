@@ -29,6 +29,7 @@ var gate = new object();
 void Save() => File.WriteAllText(dataFile, JsonSerializer.Serialize(data, json));
 
 // Shopware 5: HTTP Basic with the plugin's user and the key as password; Shopware 6: a bearer token.
+// The events calls take only events shops; the Shopmanager calls take every shop.
 Account Authenticate(HttpContext ctx, bool sw6, bool events)
 {
     var header = ctx.Request.Headers.Authorization.ToString();
@@ -43,7 +44,7 @@ Account Authenticate(HttpContext ctx, bool sw6, bool events)
     {
         account = token.Account;
     }
-    return account != null && account.Events == events ? account : null;
+    return account != null && (account.Events || !events) ? account : null;
 }
 
 IResult Refuse(HttpContext ctx, bool sw6)
@@ -381,8 +382,11 @@ app.MapMethods("/api/shopmanager/{name}", new[] { "GET", "POST" }, (HttpContext 
     }
 });
 
-app.MapMethods("/api/v{version}/elririx/shopmanager/{name}/{shopId?}", new[] { "GET", "POST" }, (HttpContext ctx, string name, string shopId) =>
+// Shopware 6 paths carry the literal segment "v{version}", as the app sends it.
+app.MapMethods("/api/{version}/elririx/shopmanager/{name}/{shopId?}", new[] { "GET", "POST" }, (HttpContext ctx, string version, string name, string shopId) =>
 {
+    if (version != "v{version}")
+        return Results.NotFound();
     lock (gate)
     {
         var account = Authenticate(ctx, true, false);
