@@ -191,8 +191,8 @@ namespace ShopManager
                 ErrorPlaceholder = "icon_error",
             };
             image.SetBinding(CachedImage.SourceProperty, "Image");
-            // The stock input sits in its own framed block to set it apart as the field staff can
-            // change.
+            // The stock input and the switches sit in their own framed block to set them apart as
+            // the fields staff can change.
             var stockLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
@@ -202,7 +202,11 @@ namespace ShopManager
                 Spacing = 3,
                 Children =
                     {
-                        Extensions.TitleInput(this, "Lagerbestand".L10n(), _articleInStock, fontsize)
+                        Extensions.TitleInput(this, "Lagerbestand".L10n(), _articleInStock, fontsize),
+                        Extensions.TitleInput(this, "Aktiv".L10n(), _articleActive, fontsize),
+                        Extensions.TitleInput(this, "Hervorheben".L10n(), _articleHighlight, fontsize),
+                        Extensions.TitleInput(this, "Abverkauf".L10n(), _articleLastStock, fontsize),
+                        Extensions.TitleInput(this, "Versandkostenfrei".L10n(), _articleShippingFree, fontsize)
                     }
             };
             var content = new StackLayout

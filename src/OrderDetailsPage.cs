@@ -236,14 +236,13 @@ namespace ShopManager
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				ItemSize = Device.Idiom == TargetIdiom.Tablet ? 100 : 60,
 				AutoFitMode = Syncfusion.ListView.XForms.AutoFitMode.DynamicHeight,
-				SelectionMode = Syncfusion.ListView.XForms.SelectionMode.None,
+				SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Single,
 				ItemTemplate = new DataTemplate(() =>
 				{
 					return new SfArticleViewCell();
 				})
 			};
-			// Taps only open an article link and the selection is cleared again right away. With
-			// SelectionMode None this handler may never be raised.
+			// Taps only open an article link and the selection is cleared again right away.
 			_articlesList.SelectionChanged += (sender, e) => showArticle(e.AddedItems[0] as Article);
 			_articlesList.ItemsSource = null;
 

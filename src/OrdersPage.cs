@@ -142,12 +142,11 @@ namespace ShopManager
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				ItemTemplate = new DataTemplate(typeof(OrderViewCell)),
 				ItemSize = Device.Idiom == TargetIdiom.Tablet ? 120 : 85,
-				SelectionMode = Syncfusion.ListView.XForms.SelectionMode.None
+				SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Single
 			};
 			_ordersList.SelectionChanged += (sender, e) =>
 			{
-				// The list is set to SelectionMode.None, so this handler runs only if a selection
-				// is made through some other route. It then opens the first item that was added.
+				// A tap selects the order (SelectionMode.Single); the first added item is opened.
 				ShowOrder(e.AddedItems[0] as Order);
 			};
 

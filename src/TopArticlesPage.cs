@@ -78,10 +78,10 @@ namespace ShopManager
                 ItemTemplate = articleTemplate,
                 ItemSize = (Device.Idiom == TargetIdiom.Tablet ? 90 : 60),
                 AutoFitMode = AutoFitMode.DynamicHeight,
-                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.None
+                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Single
             };
-            // The list uses SelectionMode.None, so this handler only fires if selection is enabled
-            // elsewhere; AddedItems[0] assumes at least one added item.
+            // A tap selects the article (SelectionMode.Single); AddedItems[0] assumes at least one
+            // added item.
             _articlesList.SelectionChanged += (sender, e) =>
             {
                 ShowArticle(e.AddedItems[0] as TopArticle);

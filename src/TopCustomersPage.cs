@@ -66,10 +66,9 @@ namespace ShopManager
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 ItemTemplate = customerTemplate,
                 ItemSize = (Device.Idiom == TargetIdiom.Tablet ? 100 : 60),
-                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.None
+                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Single
             };
-            // Selection is set to None, so this handler depends on selection being enabled
-            // elsewhere; it reads only the first added item.
+            // A tap selects the customer (SelectionMode.Single); it reads only the first added item.
             _customersList.SelectionChanged += (sender, e) =>
             {
                 ShowCustomer(e.AddedItems[0] as TopCustomer);

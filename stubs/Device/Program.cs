@@ -162,8 +162,8 @@ namespace DeviceStandIn
         static Target Find(string key, Func<Target, bool> kind)
         {
             var targets = Screen.Targets.Where(kind).ToList();
-            if (int.TryParse(key, out var number))
-                return targets.FirstOrDefault(t => t.Number == number) ?? throw new Exception("nothing with number " + number + " to do that with");
+            if (int.TryParse(key, out var number) && targets.Any(t => t.Number == number))
+                return targets.First(t => t.Number == number);
             return targets.LastOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Label, key, StringComparison.OrdinalIgnoreCase))
                 ?? targets.LastOrDefault(t => t.Text.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0 || t.Label.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)
                 ?? throw new Exception("nothing named \"" + key + "\" to do that with");

@@ -217,7 +217,7 @@ namespace DeviceStandIn
                     return lines;
                 case Button button:
                     var text = !string.IsNullOrEmpty(button.Text) ? button.Text.Trim() : Source(button.ImageSource);
-                    lines.Add($"[{Add(new Target { Text = text, Tap = () => ((IButtonController)button).SendClicked() }).Number}] ({text}{(button.IsEnabled ? "" : ", disabled")})");
+                    lines.Add($"[{Add(new Target { Text = text, Label = LabelOf(button), Tap = () => ((IButtonController)button).SendClicked() }).Number}] ({text}{(button.IsEnabled ? "" : ", disabled")})");
                     return lines;
                 case ImageButton imageButton:
                     var icon = Source(imageButton.Source);

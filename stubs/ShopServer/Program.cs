@@ -166,12 +166,14 @@ JsonObject Statistics(Account account, string shopId, string range)
     var pending = account.OrdersOf(shopId).Count(o => o.OrderState == "1");
     int totalOrders = points.Sum(p => p.Orders), totalVisitors = points.Sum(p => p.Visitors);
     var first = shops.FirstOrDefault() ?? account.Shops.First();
+    var today = account.OrdersOf(shopId).Where(o => o.DaysAgo == 0).ToList();
     var stats = new
     {
         Data = points, Gd = gd, Conversion = totalVisitors > 0 ? Math.Round(100.0 * totalOrders / totalVisitors, 2) : 0,
         OrdersOpen = open, OrdersPending = pending, TotalTurnover = points.Sum(p => p.Turnover), TotalOrders = totalOrders,
-        TotalCustomers = points.Sum(p => p.NewCustomers), TotalVisitors = totalVisitors, TodayTurnover = points[0].Turnover,
-        TodayVisitors = points[0].Visitors, TodayNewCustomers = points[0].NewCustomers, TodayOrders = points[0].Orders,
+        TotalCustomers = points.Sum(p => p.NewCustomers), TotalVisitors = totalVisitors, TodayTurnover = Math.Round(today.Sum(o => o.Amount), 2),
+        TodayVisitors = shops.SelectMany(s => s.Visitors).Where(v => v.DaysAgo == 0).Sum(v => v.Count),
+        TodayNewCustomers = account.Customers.Count(c => (shopId == "" || c.ShopId == shopId) && c.RegisteredDaysAgo == 0), TodayOrders = today.Count,
         CurrentUsers = shops.Sum(s => s.CurrentUsers)
     };
     var body = Common(account, shopId);
