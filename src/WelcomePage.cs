@@ -119,7 +119,9 @@ namespace ShopManager
                 }
                 if (!isLatest)
                 {
-                    bool answer = await DisplayAlert("New Version".L10n(), "msg.updatenow".L10n(), "Yes".L10n(), "No".L10n());
+                    // Asked through the root page: Authenticate may already have replaced this page as the
+                    // detail, and a page that is not shown never displays its alerts.
+                    bool answer = await _rootPage.DisplayAlert("New Version".L10n(), "msg.updatenow".L10n(), "Yes".L10n(), "No".L10n());
                     if (answer)
                     {
                         await Plugin.LatestVersion.CrossLatestVersion.Current.OpenAppInStore();
