@@ -233,12 +233,14 @@ namespace DeviceStandIn
                     picker.Pick(choice);
                     break;
                 case "answer":
-                    var question = OpenQuestion();
-                    if (question.Kind == "prompt" || question.Kind == "camera")
+                    var withButton = DeviceSeam.Questions.LastOrDefault(q => q.Buttons.Any(b => string.Equals(b, rest, StringComparison.OrdinalIgnoreCase)));
+                    var question = withButton ?? OpenQuestion();
+                    if (withButton != null)
+                        question.Answer(question.Buttons.First(b => string.Equals(b, rest, StringComparison.OrdinalIgnoreCase)));
+                    else if (question.Kind == "prompt" || question.Kind == "camera")
                         question.Answer(rest);
                     else
-                        question.Answer(question.Buttons.FirstOrDefault(b => string.Equals(b, rest, StringComparison.OrdinalIgnoreCase))
-                            ?? throw new Exception("the " + question.Kind + " has no button \"" + rest + "\""));
+                        throw new Exception("the " + question.Kind + " has no button \"" + rest + "\"");
                     break;
                 case "cancel":
                     OpenQuestion().Answer(null);

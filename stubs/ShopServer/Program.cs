@@ -363,6 +363,13 @@ IResult EventsCall(Account account, string name, string[] path, IQueryCollection
 
 var app = builder.Build();
 
+// Each request is printed with its status, as the shop's access log would show it.
+app.Use(async (ctx, next) =>
+{
+    await next();
+    Console.WriteLine($"{ctx.Request.Method} {ctx.Request.Path.Value}{Uri.UnescapeDataString(ctx.Request.QueryString.Value ?? "")} {ctx.Response.StatusCode}");
+});
+
 app.MapPost("/api/oauth/token", (HttpContext ctx) =>
 {
     var sent = JsonNode.Parse(new StreamReader(ctx.Request.Body).ReadToEndAsync().Result);
