@@ -82,6 +82,23 @@ namespace ShopManager.Tests
             return screen.Split('\n').First(l => l.StartsWith("=== "));
         }
 
+        /// <summary>The screen line that starts with the given text.</summary>
+        public static string Line(string screen, string start) => screen.Split('\n').Last(l => l.StartsWith(start));
+
+        /// <summary>The number of the last element on the screen line that starts with the given text.</summary>
+        public static string Number(string screen, string line)
+        {
+            var text = screen.Split('\n').Last(l => l.StartsWith(line));
+            return text.Substring(text.LastIndexOf('[') + 1).Split(']')[0];
+        }
+
+        /// <summary>The whole numbers of a figure on the screen, e.g. "Bestellungen  8" gives 8.</summary>
+        public static int Figure(string line, string name)
+        {
+            var at = line.IndexOf(name + "  ") + name.Length + 2;
+            return int.Parse(new string(line.Substring(at).TakeWhile(c => char.IsDigit(c) || c == ',').Where(char.IsDigit).ToArray()));
+        }
+
         /// <summary>The values of a chart's series, in column order.</summary>
         public static List<double> Points(string screen, string chart, int series)
         {
