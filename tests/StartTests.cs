@@ -45,10 +45,11 @@ namespace ShopManager.Tests
         public void SettingsAreStoredAndTheVersionShown()
         {
             var phone = new Phone();
-            var settings = phone.Run("menu", "tap icon_settings", "toggle Zugriffsschutz", "toggle Dark-Mode").Last;
+            var settings = phone.Run("menu", "tap icon_settings", "toggle Zugriffsschutz", "toggle Dark-Mode", "back");
             var again = phone.Run("answer OK", "menu", "tap icon_settings").Last;
 
-            Assert.Contains("App-Version: 1.0.0 / 1", settings);
+            Assert.Contains("App-Version: 1.0.0 / 1", settings.Step(2));
+            Assert.Equal("=== Shopmanager === (menu)", Output.Title(settings.Last));
             Assert.Contains("(falls unterstützt)  [1] (on)", again);
             Assert.Contains("(App-Neustart erforderlich)  [2] (on)", again);
         }

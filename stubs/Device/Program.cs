@@ -325,7 +325,9 @@ namespace DeviceStandIn
                     navigation.PopModalAsync();
                 return;
             }
-            if (!_app.MainPage.SendBackButtonPressed())
+            if (_app.MainPage is FlyoutPage root && root.IsPresented)
+                root.IsPresented = false;
+            else if (!_app.MainPage.SendBackButtonPressed())
                 DeviceSeam.Show("back: nothing left to close");
         }
     }
