@@ -60,7 +60,7 @@ namespace ShopManager.Tests
             var phone = new Phone();
             phone.Run("menu", "tap icon_settings", "toggle Zugriffsschutz");
 
-            var locked = phone.Run("menu");
+            var locked = phone.Run("cancel", "menu");
             var unlocked = phone.Run("cancel", "tap icon_fingerprint", "answer OK", "menu");
 
             Assert.Contains("Willkommen beim Shopmanager!", locked.Last);

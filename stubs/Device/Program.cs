@@ -204,6 +204,9 @@ namespace DeviceStandIn
             var verb = line.Split(' ')[0];
             var rest = line.Substring(verb.Length).Trim();
             Screen.Draw(_app);
+            // An open dialog is modal, as on a phone: the page below takes no input.
+            if (DeviceSeam.Questions.Count > 0 && new[] { "tap", "type", "toggle", "action", "refresh", "pick", "menu" }.Contains(verb))
+                throw new Exception("a " + DeviceSeam.Questions.Last().Kind + " is open: answer or cancel it first");
             switch (verb)
             {
                 case "tap":
@@ -314,9 +317,17 @@ namespace DeviceStandIn
             throw new Exception("no row with the action in \"" + rest + "\"");
         }
 
-        /// <summary>The hardware back button: the top modal, else the open menu, else the detail's stack.</summary>
+        /// <summary>
+        /// The hardware back button: it cancels an open dialog, else closes the top modal page, else the
+        /// open menu, else goes back in the detail's stack.
+        /// </summary>
         static void Back()
         {
+            if (DeviceSeam.Questions.Count > 0)
+            {
+                DeviceSeam.Questions.Last().Answer(null);
+                return;
+            }
             var navigation = _app.MainPage.Navigation;
             var modal = navigation.ModalStack.LastOrDefault();
             if (modal != null)

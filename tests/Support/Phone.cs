@@ -40,10 +40,13 @@ namespace ShopManager.Tests
             return new Output(text + error.Result);
         }
 
-        /// <summary>Adds a shop through the menu and the app's own entry page.</summary>
+        /// <summary>
+        /// Adds a shop through the menu and the app's own entry page, after dismissing the plugin
+        /// update notice that the start may show for a shop added before.
+        /// </summary>
         public Output AddShop(string url, string key, string choice = null)
         {
-            var commands = new List<string> { "menu", "tap Shop hinzufügen", "type URL des Shopware-Shops " + url, "type API-Key " + key, "tap Verbindung prüfen" };
+            var commands = new List<string> { "answer OK", "menu", "tap Shop hinzufügen", "type URL des Shopware-Shops " + url, "type API-Key " + key, "tap Verbindung prüfen" };
             if (choice != null)
                 commands.Add("answer " + choice);
             commands.Add("tap Schließen");
