@@ -145,14 +145,18 @@ namespace DeviceStandIn
 
         public void OpenUriAction(Uri uri) => DeviceSeam.Show("opened URL: " + uri.AbsoluteUri);
 
+        readonly System.Collections.Generic.HashSet<Timer> _timers = new System.Collections.Generic.HashSet<Timer>();
+
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
             timer = new Timer(_ => _loop.Post(__ =>
             {
-                if (!callback())
+                if (!callback() && _timers.Remove(timer))
                     timer.Dispose();
-            }, null), null, interval, interval);
+            }, null), null, Timeout.Infinite, Timeout.Infinite);
+            _timers.Add(timer);
+            timer.Change(interval, interval);
         }
 
         public void QuitApplication() => Environment.Exit(0);

@@ -26,6 +26,8 @@ namespace ShopManager.Tests
                 UseShellExecute = false,
             };
             start.Environment["XDG_DATA_HOME"] = DataHome;
+            // The screens the tests read are in the invariant culture's formats.
+            start.Environment["LC_ALL"] = "C.UTF-8";
             foreach (var pair in Environment)
                 start.Environment[pair.Key] = pair.Value;
             using var process = Process.Start(start);
