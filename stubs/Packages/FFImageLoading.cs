@@ -9,7 +9,6 @@ namespace FFImageLoading.Work
 {
     public interface ITransformation
     {
-        string Key { get; }
     }
 }
 
@@ -20,7 +19,6 @@ namespace FFImageLoading.Transformations
     {
         public string HexColor { get; set; }
         public bool EnableSolidColor { get; set; }
-        public string Key => "tint #" + HexColor;
     }
 }
 

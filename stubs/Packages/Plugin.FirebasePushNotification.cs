@@ -8,7 +8,6 @@ namespace Plugin.FirebasePushNotification
 {
     public class FirebasePushNotificationTokenEventArgs : EventArgs
     {
-        public string Token { get; set; }
     }
 
     public class FirebasePushNotificationDataEventArgs : EventArgs

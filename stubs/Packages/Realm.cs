@@ -39,7 +39,7 @@ namespace Realms
 
     public class RealmConfiguration
     {
-        public static RealmConfiguration DefaultConfiguration { get; set; } = new RealmConfiguration();
+        public static RealmConfiguration DefaultConfiguration { get; } = new RealmConfiguration();
 
         public ulong SchemaVersion { get; set; }
 
@@ -181,7 +181,7 @@ namespace Realms
         }
     }
 
-    public class Realm : IDisposable
+    public class Realm
     {
         internal static Realm Instance;
 
@@ -279,10 +279,6 @@ namespace Realms
             }
             Directory.CreateDirectory(Path.GetDirectoryName(_config.DatabasePath));
             File.WriteAllText(_config.DatabasePath, stored.ToString(Formatting.Indented));
-        }
-
-        public void Dispose()
-        {
         }
     }
 

@@ -27,7 +27,6 @@ namespace Syncfusion.ListView.XForms
     public class ItemSelectionChangedEventArgs : EventArgs
     {
         public IList<object> AddedItems { get; internal set; }
-        public IList<object> RemovedItems { get; internal set; }
     }
 
     public class SfListView : View
@@ -75,11 +74,10 @@ namespace Syncfusion.ListView.XForms
             var item = Rows[index].BindingContext;
             if (SelectionMode == SelectionMode.None || SelectedItems.Contains(item))
                 return;
-            var removed = SelectionMode == SelectionMode.Single ? SelectedItems.ToList() : new List<object>();
-            foreach (var old in removed)
-                SelectedItems.Remove(old);
+            if (SelectionMode == SelectionMode.Single)
+                SelectedItems.Clear();
             SelectedItems.Add(item);
-            SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs { AddedItems = new List<object> { item }, RemovedItems = removed });
+            SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs { AddedItems = new List<object> { item } });
         }
     }
 }

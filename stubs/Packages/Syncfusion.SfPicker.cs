@@ -16,8 +16,6 @@ namespace Syncfusion.SfPicker.XForms
 
     public class SelectionChangedEventArgs : EventArgs
     {
-        public object NewValue { get; internal set; }
-        public object OldValue { get; internal set; }
     }
 
     public class SfPicker : View
@@ -55,14 +53,13 @@ namespace Syncfusion.SfPicker.XForms
 
         internal void Pick(object item)
         {
-            var old = SelectedItem;
             SelectedItem = item;
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { NewValue = item, OldValue = old });
+            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
         }
 
         internal void PressOk()
         {
-            OkButtonClicked?.Invoke(this, new SelectionChangedEventArgs { NewValue = SelectedItem });
+            OkButtonClicked?.Invoke(this, new SelectionChangedEventArgs());
         }
 
         internal void PressCancel()
