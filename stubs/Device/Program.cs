@@ -236,10 +236,11 @@ namespace DeviceStandIn
                     picker.Pick(choice);
                     break;
                 case "answer":
-                    var withButton = DeviceSeam.Questions.LastOrDefault(q => q.Buttons.Any(b => string.Equals(b, rest, StringComparison.OrdinalIgnoreCase)));
+                    var (withButton, button) = DeviceSeam.Questions.Select(q => (q, q.Buttons.FirstOrDefault(b => string.Equals(b, rest, StringComparison.OrdinalIgnoreCase))))
+                        .LastOrDefault(pair => pair.Item2 != null);
                     var question = withButton ?? OpenQuestion();
                     if (withButton != null)
-                        question.Answer(question.Buttons.First(b => string.Equals(b, rest, StringComparison.OrdinalIgnoreCase)));
+                        question.Answer(button);
                     else if (question.Kind == "prompt" || question.Kind == "camera")
                         question.Answer(rest);
                     else
