@@ -21,14 +21,14 @@ namespace ShopManager.Tests
             var phone = new Phone();
             phone.AddShop(_api.Url, "mainshop-key", "Mein Shop");
 
-            var output = phone.Run("answer OK", "tap Wochen", "rotate", "tap Monate", "rotate");
+            var output = phone.Run("answer OK", "tap icon_actions", "back", "tap Wochen", "rotate", "tap Monate", "rotate");
 
             Assert.Contains("Bestellungen heute  2  Umsatz heute  299 €", output.Step(1));
             Assert.Contains("Offene Bestellungen  2  In Bearbeitung  2  Aktuelle Nutzer  4", output.Step(1));
-            Assert.Contains("Summen 7 Tage", output.Step(1));
-            Assert.Contains("Summen 8 Wochen", output.Step(2));
-            Assert.DoesNotContain("Summen", output.Step(3));
-            Assert.Contains("Summen 12 Monate", output.Step(5));
+            Assert.Contains("Summen 7 Tage\nBestellungen  8  Neukunden  2  Besucher  331", output.Step(3));
+            Assert.Contains("Summen 8 Wochen", output.Step(4));
+            Assert.DoesNotContain("Summen", output.Step(5));
+            Assert.Contains("Summen 12 Monate", output.Step(7));
             foreach (var range in new[] { "day", "week", "week2", "month2", "month" })
                 Assert.Contains($"/statistics?range={range}&shopid=1 200", _api.Log);
         }
@@ -85,14 +85,16 @@ namespace ShopManager.Tests
         {
             var phone = new Phone();
             phone.AddShop(_api.Url, "mainshop-key", "Mein Shop");
-            phone.AddShop(_api.Url, "mainshop-key", "My Shop UK");
 
-            var output = phone.Run("answer OK", "menu", "tap Gesamtübersicht", "tap Gestern");
+            var output = phone.AddShop(_api.Url, "mainshop-key", "My Shop UK",
+                "answer OK", "menu", "tap Gesamtübersicht", "tap Gestern", "menu", "action My Shop UK Löschen", "menu");
 
-            Assert.Contains("pie: Mein Shop=299, My Shop UK=50", output.Step(3));
-            Assert.Contains("- unterschiedliche Währungen -", output.Step(3));
-            Assert.Contains("Summe: 3", output.Step(3));
-            Assert.Contains("pie: Mein Shop=30, My Shop UK=0", output.Last);
+            Assert.Contains("(Gesamtübersicht)", output.Step(10));
+            Assert.Contains("pie: Mein Shop=299, My Shop UK=50", output.Step(11));
+            Assert.Contains("- unterschiedliche Währungen -", output.Step(11));
+            Assert.Contains("Summe: 3", output.Step(11));
+            Assert.Contains("pie: Mein Shop=30, My Shop UK=0", output.Step(12));
+            Assert.DoesNotContain("(Gesamtübersicht)", output.Last);
         }
 
         [Fact]

@@ -78,7 +78,7 @@ JsonObject With(JsonObject body, string name, object value)
 object ShopOf(Account account, Subshop shop) => new
 {
     shop.ShopId, shop.Shopname, shop.Shoptitle, shop.Shophost, shop.Currency, shop.CurrencyPos, shop.Maintenance, shop.Message,
-    account.Version, account.Revision, ShopwareApi = account.IsShopware6 ? 6 : 5
+    account.Version, account.Revision, account.ApiVersion, ShopwareApi = account.IsShopware6 ? 6 : 5
 };
 
 State StateOf(List<State> states, string id) => states.FirstOrDefault(s => s.Id == id) ?? new State();
@@ -162,8 +162,8 @@ JsonObject Statistics(Account account, string shopId, string range)
     }).ToList();
     var gd = periods.Window == 0 ? new List<double>() : Enumerable.Range(0, periods.Count)
         .Select(i => Math.Round(turnover.Skip(i).Take(periods.Window).Average(), 2)).ToList();
-    var open = account.OrdersOf(shopId).Count(o => o.OrderState == "0");
-    var pending = account.OrdersOf(shopId).Count(o => o.OrderState == "1");
+    var open = account.OrdersOf(shopId).Count(o => o.OrderState is "0" or "open");
+    var pending = account.OrdersOf(shopId).Count(o => o.OrderState is "1" or "in_progress");
     int totalOrders = points.Sum(p => p.Orders), totalVisitors = points.Sum(p => p.Visitors);
     var first = shops.FirstOrDefault() ?? account.Shops.First();
     var today = account.OrdersOf(shopId).Where(o => o.DaysAgo == 0).ToList();
