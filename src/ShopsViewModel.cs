@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Realms;
 using System.Collections;
+using System.Collections.Specialized;
+using System.ComponentModel;
 using Plugin.Toasts;
 using ShopManager;
 
@@ -14,8 +16,9 @@ namespace ShopManager
 	/// View model behind the shop list; commands are bound from the page and Navigation/RootPage
 	/// must be set before any command runs.
 	/// </summary>
-	public class ShopsViewModel
+	public class ShopsViewModel : INotifyPropertyChanged
 	{
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public IEnumerable<ShopConfig> Shops { get; }
 
@@ -40,6 +43,7 @@ namespace ShopManager
             // Live Realm query, so adds, edits and deletes show up without reloading; sorted by
             // name, then by type.
             Shops = Api.DB.All<ShopConfig>().OrderBy(shop => shop.Shopname).ThenBy(shop => shop.Type).AsRealmCollection();
+            ((INotifyCollectionChanged)Shops).CollectionChanged += (sender, e) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(HasMultipleShops)));
         }
 
         /// <summary>

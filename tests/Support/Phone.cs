@@ -44,14 +44,15 @@ namespace ShopManager.Tests
 
         /// <summary>
         /// Adds a shop through the menu and the app's own entry page, after dismissing the plugin
-        /// update notice that the start may show for a shop added before.
+        /// update notice that the start may show for a shop added before; then runs the further commands.
         /// </summary>
-        public Output AddShop(string url, string key, string choice = null)
+        public Output AddShop(string url, string key, string choice = null, params string[] then)
         {
             var commands = new List<string> { "answer OK", "menu", "tap Shop hinzufügen", "type URL des Shopware-Shops " + url, "type API-Key " + key, "tap Verbindung prüfen" };
             if (choice != null)
                 commands.Add("answer " + choice);
             commands.Add("tap Schließen");
+            commands.AddRange(then);
             return Run(commands.ToArray());
         }
 
