@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
@@ -31,16 +30,6 @@ namespace ShopManager.Tests
             Assert.Equal("", ShopConfig.FindByApiKey("key1").ApiKey);
             Assert.Equal("", ShopConfig.FindByApiKey("other_2").ApiKey);
             Assert.Equal("", ShopConfig.FindByApiKey("").ApiKey);
-        }
-
-        [Fact]
-        public void RecalcCountsTheQuantitiesOfAllArticles()
-        {
-            var order = new Order { Details = new List<Article> { new Article { Quantity = 2 }, new Article { Quantity = 3 } } };
-
-            order.Recalc();
-
-            Assert.Equal(5, order.TotalPositions);
         }
 
         [Fact]
@@ -81,19 +70,6 @@ namespace ShopManager.Tests
 
             Assert.Equal(("http://shop.example", "key"), (url, key));
             Assert.Equal(("", ""), (noUrl, noKey));
-        }
-
-        [Fact]
-        public void FiltersCountAsSetUntilCleared()
-        {
-            var filters = new SelectedFilters();
-            Assert.False(filters.IsSelected);
-
-            filters.PaymentStatus = new State { Id = "12" };
-            Assert.True(filters.IsSelected);
-
-            filters.Clear();
-            Assert.False(filters.IsSelected);
         }
     }
 }

@@ -6,7 +6,6 @@ namespace Plugin.DeviceOrientation.Abstractions
 {
     public enum DeviceOrientations
     {
-        Undefined,
         Landscape,
         Portrait
     }

@@ -9,14 +9,11 @@ namespace Plugin.Fingerprint.Abstractions
 {
     public enum FingerprintAvailability
     {
-        Available,
-        NoSensor,
-        Unknown
+        Available
     }
 
     public enum FingerprintAuthenticationResultStatus
     {
-        Unknown,
         Succeeded,
         Canceled,
         NotAvailable

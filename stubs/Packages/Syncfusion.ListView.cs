@@ -12,7 +12,6 @@ namespace Syncfusion.ListView.XForms
 {
     public enum AutoFitMode
     {
-        None,
         Height,
         DynamicHeight
     }
@@ -20,8 +19,7 @@ namespace Syncfusion.ListView.XForms
     public enum SelectionMode
     {
         None,
-        Single,
-        Multiple
+        Single
     }
 
     public class ItemSelectionChangedEventArgs : EventArgs

@@ -7,8 +7,8 @@ using Xamarin.Forms;
 
 namespace Syncfusion.XForms.PopupLayout
 {
-    public enum AutoSizeMode { None, Height, Width, Both }
-    public enum AppearanceMode { OneButton, TwoButton }
+    public enum AutoSizeMode { Height }
+    public enum AppearanceMode { TwoButton }
 
     public class PopupStyle
     {

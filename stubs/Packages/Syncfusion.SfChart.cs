@@ -8,12 +8,12 @@ using Xamarin.Forms;
 
 namespace Syncfusion.SfChart.XForms
 {
-    public enum ChartOrientation { Horizontal, Vertical }
-    public enum ChartLegendOverflowMode { Wrap, Scroll }
-    public enum ChartColorPalette { Metro, Custom }
-    public enum CircularSeriesDataMarkerPosition { Inside, Outside }
-    public enum LabelContent { YValue, Percentage }
-    public enum DataMarkerLabelPosition { Auto, Inner, Outer, Center }
+    public enum ChartOrientation { Vertical }
+    public enum ChartLegendOverflowMode { Scroll }
+    public enum ChartColorPalette { Custom }
+    public enum CircularSeriesDataMarkerPosition { Inside }
+    public enum LabelContent { YValue }
+    public enum DataMarkerLabelPosition { Auto, Inner }
 
     public class ChartTitle
     {

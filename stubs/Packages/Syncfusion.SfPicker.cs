@@ -10,7 +10,6 @@ namespace Syncfusion.SfPicker.XForms
 {
     public enum PickerMode
     {
-        Default,
         Dialog
     }
 

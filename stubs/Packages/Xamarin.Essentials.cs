@@ -65,10 +65,7 @@ namespace Xamarin.Essentials
 
     public enum NetworkAccess
     {
-        Unknown,
         None,
-        Local,
-        ConstrainedInternet,
         Internet
     }
 
@@ -81,7 +78,6 @@ namespace Xamarin.Essentials
 
     public enum DisplayOrientation
     {
-        Unknown,
         Portrait,
         Landscape
     }
@@ -102,6 +98,6 @@ namespace Xamarin.Essentials
 
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo { get; internal set; } = new DisplayInfo(1080, 2340, DisplayOrientation.Portrait);
+        public static DisplayInfo MainDisplayInfo { get; internal set; }
     }
 }
