@@ -81,6 +81,15 @@ object ShopOf(Account account, Subshop shop) => new
     account.Version, account.Revision, account.ApiVersion, ShopwareApi = account.IsShopware6 ? 6 : 5
 };
 
+// The shop list answer: each listed shop with the account's versions.
+IResult ShopsAnswer(Account account, IEnumerable<Subshop> shops) => Answer(new JsonObject
+{
+    ["Shops"] = JsonSerializer.SerializeToNode(shops.Select(s => ShopOf(account, s)), json),
+    ["ApiVersion"] = account.ApiVersion, ["Success"] = 1
+});
+
+Article ArticleOf(Account account, string number) => account.Articles.FirstOrDefault(a => a.ArticleNumber == number) ?? new Article { ArticleNumber = number };
+
 State StateOf(List<State> states, string id) => states.FirstOrDefault(s => s.Id == id) ?? new State();
 
 object CustomerOf(Account account, string number)
@@ -104,7 +113,7 @@ object OrderOf(Account account, Order o, int pos)
         DeliveryStatus = StateOf(account.DeliveryStates, o.DeliveryState), CustomerComment = o.Comment,
         Details = o.Lines.Select(l =>
         {
-            var a = account.Articles.FirstOrDefault(x => x.ArticleNumber == l.ArticleNumber) ?? new Article { ArticleNumber = l.ArticleNumber };
+            var a = ArticleOf(account, l.ArticleNumber);
             return new { a.ArticleId, a.ArticleNumber, a.ArticleName, a.Image, a.Url, Price = l.Price, l.Quantity };
         })
     };
@@ -193,11 +202,7 @@ IResult ShopManagerCall(HttpContext ctx, Account account, string name, string sh
     switch (name)
     {
         case "shop":
-            return Answer(new JsonObject
-            {
-                ["Shops"] = JsonSerializer.SerializeToNode(account.ShopsOf(shopId).Select(s => ShopOf(account, s)), json),
-                ["ApiVersion"] = account.ApiVersion, ["Success"] = 1
-            });
+            return ShopsAnswer(account, account.ShopsOf(shopId));
         case "statistics":
             return Answer(Statistics(account, shopId, q["range"].ToString() is var r && r != "" ? r : "day"));
         case "orders":
@@ -257,7 +262,7 @@ IResult ShopManagerCall(HttpContext ctx, Account account, string name, string sh
         case "toparticles":
             var lines = InRange(account, shopId, q["range"]).SelectMany(o => o.Lines).GroupBy(l => l.ArticleNumber).Select(g =>
             {
-                var a = account.Articles.FirstOrDefault(x => x.ArticleNumber == g.Key) ?? new Article { ArticleNumber = g.Key };
+                var a = ArticleOf(account, g.Key);
                 return new { a.ArticleNumber, a.ArticleName, a.Price, TotalCount = g.Sum(l => l.Quantity), TotalAmount = Math.Round(g.Sum(l => l.Quantity * l.Price), 2), a.Image, a.Url };
             });
             lines = q["sortmode"] == "1" ? lines.OrderByDescending(x => x.TotalCount) : lines.OrderByDescending(x => x.TotalAmount);
@@ -333,11 +338,7 @@ IResult EventsCall(Account account, string name, string[] path, IQueryCollection
     switch (name)
     {
         case "shop":
-            return Answer(new JsonObject
-            {
-                ["Shops"] = JsonSerializer.SerializeToNode(account.Shops.Select(s => ShopOf(account, s)), json),
-                ["ApiVersion"] = account.ApiVersion, ["Success"] = 1
-            });
+            return ShopsAnswer(account, account.Shops);
         case "events":
             return Answer(With(Common(account, ""), "Events", account.ShopEvents.Select(e =>
             {
