@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.Json;
 using Xunit;
@@ -50,8 +51,9 @@ namespace ShopManager.Tests
             var output = ShopPhone().Run("tap icon_actions", "tap Bestellungen", "tap # 20001", "tap Kaffeebohnen", "tap E-Mail", "tap Phone", "tap Anna Schmidt", "tap Phone");
 
             var order = output.Step(3);
+            var today = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin")).ToString("dd.MM.yy");
             Assert.Equal("=== Bestellung 20001 === (back)", Output.Title(order));
-            Assert.Contains("Anna Schmidt  [5] Lindenstraße 12  10115 Berlin (Deutschland)  13.", order);
+            Assert.Contains("Anna Schmidt  [5] Lindenstraße 12  10115 Berlin (Deutschland)  " + today + " 08:15", order);
             Assert.Contains("Kaffeebohnen 1 kg  SW10003  18.50  2 x", order);
             Assert.Contains("Gesamt:  49.90 €", order);
             Assert.Contains("Zahlung:  Rechnung  [10] (Offen)", order);
