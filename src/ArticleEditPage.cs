@@ -67,8 +67,9 @@ namespace ShopManager
                 _article.CopyFrom(_editedArticle);
             }
             // Setting the context here is what fills every bound control; before this point the
-            // labels and inputs show nothing.
+            // labels and inputs show nothing, and Save is disabled.
             BindingContext = _editedArticle;
+            ((Command)_btnSave.Command).ChangeCanExecute();
         }
         private void InitScreen()
         {
@@ -87,9 +88,10 @@ namespace ShopManager
                 Command = new Command(() =>
                 {
                     // Sends the edited copy, which the bound controls write into, rather than the
-                    // original passed to the constructor.
+                    // original passed to the constructor. Save stays disabled until FetchArticle
+                    // has made that copy.
                     UpdateArticle(_editedArticle);
-                })
+                }, () => _editedArticle != null)
             };
             _btnClose = new Button
             {

@@ -39,8 +39,8 @@ namespace ShopManager
         }
         
         /// <summary>
-        /// Async void, so a failing getCustomer is not caught here and the loading dialog is not
-        /// hidden.
+        /// Async void; a failing getCustomer comes back as an empty CustomerData, so the loading
+        /// dialog is hidden either way.
         /// </summary>
         private async void FetchData()
         {
@@ -103,8 +103,8 @@ namespace ShopManager
                 IsVisible = false,
                 Command = new Command(obj => CallPhone((string)obj))
             };
-            // The raw number is passed here, and CallPhone strips it down to digits before
-            // dialing.
+            // The raw number is passed here, and CallPhone strips it down to digits and a leading
+            // "+" before dialing.
             _phone.SetBinding(Button.CommandParameterProperty, new Binding("Data.Billing.Phone"));
             _phone.SetBinding(Button.IsVisibleProperty, new Binding("Data.Billing.HasPhone"));
 
@@ -212,9 +212,9 @@ namespace ShopManager
             // A null number returns without a message; an empty number after filtering reaches the
             // ArgumentNullException catch below.
             if (phoneNumber == null) return;
-            // Only digits are kept, so spaces, dashes and a leading "+" are removed; "+49 30-123"
-            // becomes "4930123".
-            var number = new string(phoneNumber.Where(c => char.IsDigit(c)).ToArray());
+            // Only digits and a leading "+" are kept, so spaces and dashes are removed; "+49 30-123"
+            // becomes "+4930123".
+            var number = new string(phoneNumber.TrimStart().Where((c, i) => char.IsDigit(c) || (c == '+' && i == 0)).ToArray());
             
             try
             {

@@ -738,9 +738,9 @@ namespace ShopManager
 			{
 				return;
 			}
-			// Every character that is not a digit is removed, including a leading "+". For
-			// example, "+49 (0)30-123" becomes "49030123".
-			var sanitizedPhoneNumber = new String(phoneNumber.Where(Char.IsDigit).ToArray());
+			// Every character that is not a digit is removed, except a leading "+". For example,
+			// "+49 (0)30-123" becomes "+49030123".
+			var sanitizedPhoneNumber = new String(phoneNumber.TrimStart().Where((c, i) => Char.IsDigit(c) || (c == '+' && i == 0)).ToArray());
 			try
 			{
 				PhoneDialer.Open(sanitizedPhoneNumber);

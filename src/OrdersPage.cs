@@ -29,6 +29,7 @@ namespace ShopManager
 		private StatesData paymentMeans;
 		private StatesData deliveryStates;
 		private SelectedFilters selectedFilters = new SelectedFilters();
+		private int fetchCount;
 
 		public OrdersPage(string title, ShopConfig shop)
 		{
@@ -47,8 +48,8 @@ namespace ShopManager
 		/// <summary>
 		/// Loads the state lists that back the filter pickers, one request after another. A list
 		/// that is already loaded is kept as it is. The delivery list is loaded only for Shopware 6
-		/// shops. Each Open...Picker method reads one of these fields, so a picker opened before
-		/// its list has arrived finds the field null.
+		/// shops. Each Open...Picker method reads one of these fields, so the filter button stays
+		/// disabled until the lists have arrived.
 		/// </summary>
 		private async void GetShopStates()
 		{
@@ -76,19 +77,23 @@ namespace ShopManager
 			{
 				deliveryStates = await Api.getStates("delivery");
 			}
+			filterButton.IsEnabled = true;
 		}
 
 		/// <summary>
 		/// Reloads the order list from the server using the given search text and filters, showing
 		/// a loading dialog while the request runs. Because this is async void, the constructor,
 		/// the refresh button and the search bar do not wait for it. Several calls can therefore
-		/// overlap, and whichever returns last decides what the list shows.
+		/// overlap; only the answer to the latest call is shown, and its call hides the dialog.
 		/// </summary>
 		private async void FetchData(string search, SelectedFilters filters)
 		{
 			UserDialogs.Instance.ShowLoading();
+			var fetch = ++fetchCount;
 			
 			_orders = await Api.getOrders(_shop.ShopId, search, filters);
+			if (fetch != fetchCount)
+				return;
 			_orders.UpdateShop(_shop);
 			
 			DataSource source = new DataSource();
@@ -133,6 +138,7 @@ namespace ShopManager
 				ImageSource = "icon_filter_off",
 				Padding = new Thickness(10,0,10,0),
 				Margin = new Thickness(0,0,5,0),
+				IsEnabled = false,
 				Command = new Command(() => { OpenFiltersDialog(selectedFilters); })
 			};
 			

@@ -39,14 +39,18 @@ namespace ShopManager
         }
 
         /// <summary>
-        /// Async void, so any exception from the API call is not caught here and the loading dialog
-        /// stays open.
+        /// Async void; a failed request comes back from the Api as an empty list, so the loading
+        /// dialog is hidden either way.
         /// </summary>
         private async void FetchData(string range = "today", bool sortMode = false)
         {
             UserDialogs.Instance.ShowLoading();
 
             _articles = await Api.getTopArticles(_shop.ShopId, range, sortMode);
+            // An answer for a period or sort mode that is no longer selected is dropped; the fetch
+            // for the selected one fills the list and hides the dialog.
+            if (range != _range || sortMode != _sortMode)
+                return;
             // Runs before the list is bound, so the cells see data that UpdateShop has already run
             // on.
             _articles.UpdateShop(_shop);

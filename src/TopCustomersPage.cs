@@ -32,13 +32,18 @@ namespace ShopManager
         }
         
         /// <summary>
-        /// Async void, so an API error is not surfaced here and the loading dialog stays visible.
+        /// Async void; a failed request comes back from the Api as an empty list, so the loading
+        /// dialog is hidden either way.
         /// </summary>
         private async void FetchData(string range = "today")
         {
             UserDialogs.Instance.ShowLoading();
 
             _customers = await Api.getTopCustomers(_shop.ShopId, range);
+            // An answer for a period that is no longer selected is dropped; the fetch for the
+            // selected one fills the list and hides the dialog.
+            if (range != _range)
+                return;
             _customers.UpdateShop(_shop);
             var source = new DataSource { Source = _customers.Data };
             // Setting the source to null before assigning the new one forces a full rebind.

@@ -45,8 +45,8 @@ namespace ShopManager
         }
 
         /// <summary>
-        /// Async void, so callers cannot await it; quick taps can start overlapping fetches, and
-        /// whichever finishes last sets the list.
+        /// Async void, so callers cannot await it; quick taps can start overlapping fetches, and an
+        /// answer for a period or sort mode that is no longer selected is dropped.
         /// </summary>
         private async void FetchData(string range = "today", bool sortMode = false)
         {
@@ -55,6 +55,8 @@ namespace ShopManager
             // The loading overlay stays up until the call returns; if the call throws, HideLoading
             // below never runs.
             _suppliers = await Api.getTopSuppliers(_shop.ShopId, range, sortMode);
+            if (range != _range || sortMode != _sortMode)
+                return;
             // Attaches the shop to the fetched data before it is bound, so cells see it when they
             // render.
             _suppliers.UpdateShop(_shop);

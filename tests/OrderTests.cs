@@ -59,10 +59,10 @@ namespace ShopManager.Tests
             Assert.Contains("Zahlung:  Rechnung  [10] (Offen)", order);
             Assert.Contains("! opened URL: https://mein-shop.example/detail/103", output.Step(4));
             Assert.Contains("! mail to anna.schmidt@example.com", output.Step(5));
-            Assert.Contains("! dialed: 49301234567", output.Step(6));
+            Assert.Contains("! dialed: +49301234567", output.Step(6));
             Assert.Equal("=== Kunde #10001 === (back)", Output.Title(output.Step(7)));
             Assert.Contains("Geburtstag\n04/12/1985\nInterner Kommentar\nStammkundin", output.Step(7));
-            Assert.Contains("! dialed: 49301234567", output.Last);
+            Assert.Contains("! dialed: +49301234567", output.Last);
         }
 
         [Fact]
