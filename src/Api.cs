@@ -105,7 +105,7 @@ namespace ShopManager
         {
             if (url == "" || pass == "") return false;
 
-            IsEventsShop = (pass.Substring(pass.Length - 4, 4) == ".evt");
+            IsEventsShop = pass.EndsWith(".evt", StringComparison.Ordinal);
             IsShopware6 = IsShopware6Key(pass);
 
             _url = url;
@@ -342,7 +342,9 @@ namespace ShopManager
                 else
                 {
                     OrderData data = response.Data;
-                    data.Data[0].Recalc();
+                    // An unknown order number comes back with no order to recalculate.
+                    if (data.Data.Count > 0)
+                        data.Data[0].Recalc();
                     tcs.SetResult(data);
                 }
             });
@@ -965,7 +967,7 @@ namespace ShopManager
 
         public static Boolean IsShopware6Key(string s)
         {
-            return s.Substring(0, SHOPWARE6_PREFIX.Length) == SHOPWARE6_PREFIX;
+            return s.StartsWith(SHOPWARE6_PREFIX, StringComparison.Ordinal);
         }
 
         public static string GetCurrencySymbol(string currency)
@@ -984,7 +986,7 @@ namespace ShopManager
             {
                 sym = "¥";
             }
-            else if (currency == "JPN") // japanese yen
+            else if (currency == "JPY") // japanese yen
             {
                 sym = "¥";
             }

@@ -27,8 +27,8 @@ namespace ShopManager
         }
 
         /// <summary>
-        /// async void: callers cannot await it, and an exception here, for example from a failed
-        /// request, is not passed back to them.
+        /// async void: callers cannot await it. A failed request comes back from the Api as an
+        /// empty list of events.
         /// </summary>
         private async void FetchData()
         {
@@ -41,15 +41,15 @@ namespace ShopManager
             // even when the same list instance comes back.
             this._eventsList.ItemsSource = null;
             this._eventsList.ItemsSource = this._events.Events;
+            UserDialogs.Instance.HideLoading();
         }
 
         private void Reload()
         {
-            // FetchData is not awaited, so the loading indicator is hidden straight away and does
-            // not cover the network request.
+            // FetchData is not awaited; it hides the loading indicator once the events are in, so
+            // the indicator covers the network request.
             UserDialogs.Instance.ShowLoading(null);
             FetchData();
-            UserDialogs.Instance.HideLoading();
         }
 
         private void InitScreen()

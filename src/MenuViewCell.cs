@@ -29,6 +29,7 @@ namespace ShopManager
         CachedImage _iconText;
         Button _btnEditInput;
         Switch _switch;
+        EventHandler<ToggledEventArgs> _toggled;
         StackLayout _stackMenu;
         StackLayout _stackSwitch;
         StackLayout _stackText;
@@ -213,8 +214,7 @@ namespace ShopManager
         }
 
         /// <summary>
-        /// When the cell is recycled, every field is rewritten from the new Menu except the icon
-        /// sources when Icon is empty, so those keep the previous item's image.
+        /// When the cell is recycled, every field is rewritten from the new Menu.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
@@ -225,27 +225,24 @@ namespace ShopManager
                 var menu = (Menu)BindingContext;
                 _titleLabel.Text = menu.Title;
                 _switchLabel.Text = menu.Title;
-                // A new handler is attached on every binding change and none are removed, so after
-                // reuse one toggle can run commands of earlier Menus too.
-                _switch.Toggled += (sender, e) =>
+                // The previous Menu's handler is removed, so a toggle runs only this Menu's command.
+                _switch.Toggled -= _toggled;
+                _toggled = (sender, e) =>
                 {
                     if (menu.Command != null && menu.Command.CanExecute(sender))
                         menu.Command.Execute(sender);
                 };
-                // This is set after the handler is attached, so a binding that changes the state
-                // fires the command just as a user toggle does.
+                // This is set before the handler is attached, so binding runs no command; only a
+                // user toggle does.
                 _switch.IsToggled = menu.IsToggled;
+                _switch.Toggled += _toggled;
                 _textLabel.Text = menu.Title;
                 _inputLabel.Text = menu.Input;
 
-                // A null Icon passes this test and clears all three sources; only an empty string
-                // skips the assignment.
-                if (menu.Icon != "")
-                {
-                    _icon.Source = menu.Icon;
-                    _iconSwitch.Source = menu.Icon;
-                    _iconText.Source = menu.Icon;
-                }
+                // A null or empty Icon clears all three sources.
+                _icon.Source = menu.Icon;
+                _iconSwitch.Source = menu.Icon;
+                _iconText.Source = menu.Icon;
 
                 // A type outside the three cases leaves the visibility from the previous binding
                 // in place.

@@ -474,12 +474,21 @@ namespace ShopManager
 
             // A key wrapped in square brackets is Base64 text. Once decoded it must begin with an
             // underscore and is split on underscores: for "_abc_7", parts[0] is empty, parts[1]
-            // "abc" becomes the key and parts[2] "7" the preselected shop id.
+            // "abc" becomes the key and parts[2] "7" the preselected shop id. Text that is not Base64
+            // decodes to nothing and fails the underscore check.
             if (apikey.Substring(0, 1) == "[" && apikey.Substring(apikey.Length - 1) == "]")
             {
-                byte[] bytes = Convert.FromBase64String(apikey.Substring(1, apikey.Length - 2));
+                byte[] bytes;
+                try
+                {
+                    bytes = Convert.FromBase64String(apikey.Substring(1, apikey.Length - 2));
+                }
+                catch (FormatException)
+                {
+                    bytes = new byte[0];
+                }
                 apikey = System.Text.Encoding.ASCII.GetString(bytes);
-                if (apikey.Substring(0, 1) != "_")
+                if (!apikey.StartsWith("_"))
                 {
                     this.ShowToast(Plugin.Toasts.ToastNotificationType.Error, L10nExtension.L10n("Achtung"), L10nExtension.L10n("Der Shop konnte nicht erreicht werden. Sind die Daten korrekt? Bitte aktualisieren Sie ggf. das Shopmanager-Plugin in Shopware."), new TimeSpan(hours: 0, minutes: 0, seconds: 6));
                     return;
@@ -555,7 +564,7 @@ namespace ShopManager
                 canClose = true;
                 closeCommand.ChangeCanExecute();
                 // IsActive is set only when the figures load, so dismiss commits only a shop whose
-                // statistics call succeeded.
+                // statistics call succeeded; otherwise the user is told, as for several shops.
                 if (stats.Success == 1)
                 {
                     _shopConfig.Turnover = stats.Statistics.TodayTurnover;
@@ -565,7 +574,10 @@ namespace ShopManager
                 // The home-screen widget is told about the new shop whether or not the figures
                 // loaded.
                 DependencyService.Get<ILocale>().NotifyWidget(_shopConfig.Shophost, _shopConfig.ApiKey, _shopConfig.ShopId, _shopConfig.CurrencySymbol);
-                if (_shopConfig.IsEventsShop)
+                if (stats.Success != 1)
+                {
+                    this.ShowToast(Plugin.Toasts.ToastNotificationType.Error, L10nExtension.L10n("Achtung"), L10nExtension.L10n("Die Daten konnten nicht aktualisiert werden. Besteht eine Datenverbindung und ist der Shop erreichbar?"));
+                } else if (_shopConfig.IsEventsShop)
                 {
                     this.ShowToast(Plugin.Toasts.ToastNotificationType.Success, L10nExtension.L10n("OK"), L10nExtension.L10n("Der Zugang zum Events-Shop war erfolgreich. Sie können diese Seite jetzt schließen."));
                 } else {

@@ -75,11 +75,13 @@ namespace ShopManager.Tests
 
             var output = phone.AddShop(_api.Url, key, "My Shop UK");
             var edit = phone.Run("answer OK", "menu", "action My Shop United Kingdom Bearbeiten");
+            var notBase64 = new Phone().Run("tap Bitte wählen", "type URL des Shopware-Shops " + _api.Url, "type API-Key [no-base64!]", "tap Verbindung prüfen");
 
             Assert.Contains("? action sheet: Subshop auswählen [My Shop UK] [Abbrechen]", output.Text);
             Assert.Contains("\"ApiKey\": \"mainshop-key\",", phone.Stored("default.realm.json"));
             Assert.Contains("\"IsLocked\": true,", phone.Stored("default.realm.json"));
             Assert.Contains("! toast Error (3s): Achtung: Der Shop My Shop UK kann nicht bearbeitet werden.", edit.Last);
+            Assert.Contains("! toast Error (6s): Achtung: Der Shop konnte nicht erreicht werden.", notBase64.Last);
         }
 
         [Fact]
