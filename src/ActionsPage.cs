@@ -316,8 +316,8 @@ namespace ShopManager
 
         /// <summary>
         /// By the time this runs the switch already shows the requested state: IsToggled true means
-        /// "turn on". Auth failure, a declined confirmation and an API result other than 1 all flip
-        /// the switch back through RevertMaintenanceState.
+        /// "turn on". The demo shop, auth failure, a declined confirmation and an API result other
+        /// than 1 all flip the switch back through RevertMaintenanceState.
         /// </summary>
         async void ToggleMaintenance(Switch sw)
         {
@@ -329,6 +329,8 @@ namespace ShopManager
             if (_shop.IsDemo)
             {
                 this.ShowToast(L10nExtension.L10n("msg.not_in_demo", ""));
+                // The switch is still being set here, so it is flipped back once that has finished.
+                Device.BeginInvokeOnMainThread(() => RevertMaintenanceState(sw));
                 return;
             }
 

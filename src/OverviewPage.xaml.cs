@@ -243,6 +243,14 @@ namespace ShopManager
 				}
 			}
 
+			// An answer for a range that is no longer selected is dropped; the refresh for the
+			// selected one sets the charts.
+			if (range != _range)
+			{
+				UserDialogs.Instance.HideLoading();
+				return;
+			}
+
 			// Set values
 			_series1.ItemsSource = data1;
 			_series2.ItemsSource = data2;
@@ -405,7 +413,7 @@ namespace ShopManager
 				height = 25;
 			}
 			PushButtons buttons = new PushButtons(StackOrientation.Horizontal);
-			buttons.Add(new PushButton { Index = "year", Text = "5 " + L10nExtension.L10n(" Jahre", ""), HeightRequest = height, DeselectedColor = Color.FromHex(Settings.colorBackgroundButton), DeselectedTextColor = Color.FromHex(Settings.colorAccent), SelectedColor = Color.FromHex(Settings.colorDarkPrimary), SelectedTextColor = Color.White, FontSize = 12 });
+			buttons.Add(new PushButton { Index = "year", Text = "5 " + L10nExtension.L10n("Jahre", ""), HeightRequest = height, DeselectedColor = Color.FromHex(Settings.colorBackgroundButton), DeselectedTextColor = Color.FromHex(Settings.colorAccent), SelectedColor = Color.FromHex(Settings.colorDarkPrimary), SelectedTextColor = Color.White, FontSize = 12 });
 			buttons.Add(new PushButton { Index = "month", Text = "12 " + L10nExtension.L10n("Monate", ""), HeightRequest = height, DeselectedColor = Color.FromHex(Settings.colorBackgroundButton), DeselectedTextColor = Color.FromHex(Settings.colorAccent), SelectedColor = Color.FromHex(Settings.colorDarkPrimary), SelectedTextColor = Color.White, FontSize = 12 });
 			buttons.Add(new PushButton { Index = "week", Text = "8 " + L10nExtension.L10n("Wochen", ""), HeightRequest = height, DeselectedColor = Color.FromHex(Settings.colorBackgroundButton), DeselectedTextColor = Color.FromHex(Settings.colorAccent), SelectedColor = Color.FromHex(Settings.colorDarkPrimary), SelectedTextColor = Color.White, FontSize = 12 });
 			buttons.Add(new PushButton { Index = "day", Text = "7 " + L10nExtension.L10n("Tage", ""), HeightRequest = height, DeselectedColor = Color.FromHex(Settings.colorBackgroundButton), DeselectedTextColor = Color.FromHex(Settings.colorAccent), SelectedColor = Color.FromHex(Settings.colorDarkPrimary), SelectedTextColor = Color.White, FontSize = 12 });

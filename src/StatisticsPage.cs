@@ -80,9 +80,6 @@ namespace ShopManager
 
             // calculated by device orientation
             _isPortrait = CrossDeviceOrientation.Current.CurrentOrientation == DeviceOrientations.Portrait ? true : false;
-            // This handler is attached to a static event and is never detached here, so it keeps
-            // the page alive and keeps firing after the page is gone.
-            CrossDeviceOrientation.Current.OrientationChanged += OnOrientationChanged;
 
             this.Title = _shop.GetTitle;
 
@@ -111,6 +108,15 @@ namespace ShopManager
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // The static orientation event is followed only while the page is shown, so a closed
+            // page is not kept alive by it. A turn made while another page was shown is caught up
+            // here.
+            CrossDeviceOrientation.Current.OrientationChanged += OnOrientationChanged;
+            if (_isPortrait != (CrossDeviceOrientation.Current.CurrentOrientation == DeviceOrientations.Portrait))
+            {
+                _isPortrait = !_isPortrait;
+                this.InitScreen(_isPortrait);
+            }
             this.RefreshStatistics(_isPortrait ? _range : _range + "2");
             // Subscribing only while visible means a "refresh" message never triggers a reload of
             // a hidden page.
@@ -119,6 +125,7 @@ namespace ShopManager
 
         protected override void OnDisappearing()
         {
+            CrossDeviceOrientation.Current.OrientationChanged -= OnOrientationChanged;
             this.UnsubscribeMessages();
             base.OnDisappearing();
         }
@@ -235,6 +242,10 @@ namespace ShopManager
             if (success == true)
             {
                 _stats = await Api.getShopStatistics(_shop.ShopId, range);
+                // An answer for a range that is no longer selected is dropped; the refresh for the
+                // selected one fills the screen and hides the loading dialog.
+                if (range != (_isPortrait ? _range : _range + "2"))
+                    return;
 
                 // Success 0 leaves the previous charts and BindingContext in place and only shows
                 // a toast.
@@ -582,11 +593,11 @@ namespace ShopManager
                         {
                             // Count - pos - 1 is the index of the current item in the unreversed
                             // Data, so each moving-average value sits under its own column. When
-                            // Gd is shorter than Data, the exception is swallowed and that point
-                            // is left out, which shortens the line.
+                            // Gd is shorter than Data, that column gets an empty point, so the
+                            // later points stay under their columns.
                             smaDataPoint.Add(new ChartDataPoint("", _stats.Statistics.Gd[_stats.Statistics.Data.Count - pos - 1]));
                         }
-                        catch (Exception e) { }
+                        catch (Exception e) { smaDataPoint.Add(new ChartDataPoint("", double.NaN)); }
                     }
                 }
                 else if (type == 1)
@@ -610,12 +621,15 @@ namespace ShopManager
                     }
                     else if (range == "week" || range == "week2")
                     {
+                        // Scales the turnover so far to the whole week, Monday being its first day.
+                        // Example: 200 on a Tuesday gives 200 / 2 * 7 = 700. On Sunday the week is
+                        // complete and nothing is added.
                         if (dt.DayOfWeek == DayOfWeek.Sunday)
                         {
                             estimate = 0;
                         }
                         else
-                            estimate = item.Turnover / ((int)dt.DayOfWeek + 1) * (dataCount - 1);
+                            estimate = item.Turnover / (int)dt.DayOfWeek * 7;
                     }
                     else if (range == "month" || range == "month2")
                     {
@@ -799,10 +813,10 @@ namespace ShopManager
             }
 
             Version minPluginVersion = new Version(Api.IsShopware6 ? "1.0.8" : "1.2.7");
-            // Throws if the plugin reports a string that Version cannot parse, for example fewer
-            // than two parts.
-            Version actualPluginVersion = new Version(PluginVersion);
-            int comparision = minPluginVersion.CompareTo(actualPluginVersion);
+            // A version that Version cannot read, for example one part or a suffix as in "2" or
+            // "1.3.0-beta", is not compared and shows no notice.
+            Version.TryParse(PluginVersion, out Version actualPluginVersion);
+            int comparision = actualPluginVersion == null ? 0 : minPluginVersion.CompareTo(actualPluginVersion);
             // A positive result means the minimum version is higher than the installed one.
             if (comparision > 0)
             {

@@ -31,6 +31,11 @@ namespace ShopManager.Tests
             Assert.Contains("Summen 12 Monate", output.Step(7));
             foreach (var range in new[] { "day", "week", "week2", "month2", "month" })
                 Assert.Contains($"/statistics?range={range}&shopid=1 200", _api.Log);
+
+            // A statistics page left for another one no longer follows the rotation.
+            var before = _api.Log.Length;
+            phone.Run("menu", "tap Mein Shop", "rotate");
+            Assert.Single(_api.Log.Substring(before).Split('\n'), l => l.EndsWith("/statistics?range=day2&shopid=1 200"));
         }
 
         [Fact]
@@ -41,9 +46,12 @@ namespace ShopManager.Tests
 
             var first = phone.Run("answer OK");
             var second = phone.Run();
+            // the demo shop's plugin reports "1.3.2-beta"
+            var suffixed = new Phone().AddShop(_api.Url, "demoshop-key");
 
             Assert.Contains("? alert: New Version: Bitte aktualisieren Sie das Shopmanager-Plugin in Shopware. [OK]", first.Text);
             Assert.DoesNotContain("? alert", second.Text);
+            Assert.DoesNotContain("? alert", suffixed.Text);
         }
 
         [Fact]
@@ -64,20 +72,31 @@ namespace ShopManager.Tests
         }
 
         [Fact]
-        public void TheEstimateCompletesTodaysTurnoverToAWholeDay()
+        public void TheEstimateCompletesTodaysTurnoverToAWholeDayAndWeek()
         {
             var phone = new Phone();
             phone.AddShop(_api.Url, "mainshop-key", "Mein Shop");
             var berlin = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin");
-            var hourBefore = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, berlin).Hour;
+            var before = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, berlin);
 
-            var screen = phone.Run("answer OK").Last;
+            var output = phone.Run("answer OK", "tap Wochen");
 
-            var hourAfter = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, berlin).Hour;
-            var estimate = Output.Points(screen, "Umsatz", 2);
+            var after = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, berlin);
+            var estimate = Output.Points(output.Step(1), "Umsatz", 2);
             const double today = 49.90 + 249.00;
             Assert.All(estimate.Take(estimate.Count - 1), e => Assert.Equal(0, e));
-            Assert.Contains(new[] { hourBefore, hourAfter }, hour => Math.Abs(today / (hour + 1) * 24 - today - estimate.Last()) < 0.01);
+            Assert.Contains(new[] { before, after }, now => Math.Abs(today / (now.Hour + 1) * 24 - today - estimate.Last()) < 0.01);
+            // The week runs from Monday: on its n-th day the turnover so far counts for n of 7 days.
+            var weekEstimate = Output.Points(output.Last, "Umsatz", 2).Last();
+            var orders = JsonDocument.Parse(_api.Data).RootElement.GetProperty("Accounts")[0].GetProperty("Orders").EnumerateArray()
+                .Where(o => o.GetProperty("ShopId").GetString() == "1").ToList();
+            Assert.Contains(new[] { before, after }, now =>
+            {
+                var days = ((int)now.DayOfWeek + 6) % 7 + 1;
+                var week = orders.Where(o => o.GetProperty("DaysAgo").GetInt32() < days)
+                    .Sum(o => o.GetProperty("Lines").EnumerateArray().Sum(l => l.GetProperty("Quantity").GetInt32() * l.GetProperty("Price").GetDouble()));
+                return Math.Abs(week / days * 7 - week - weekEstimate) < 0.01;
+            });
         }
 
         [Fact]
