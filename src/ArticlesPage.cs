@@ -40,6 +40,10 @@ namespace ShopManager
             UserDialogs.Instance.ShowLoading();
 
             _articles = await Api.getArticles(_shop.ShopId, query);
+            // An answer for a search text that has since changed is dropped; the fetch for the
+            // current text fills the list and hides the dialog.
+            if (query != (_searchBar.Text ?? ""))
+                return;
             _articles.UpdateShop(_shop);
             var source = new DataSource { Source = _articles.Data };
             _articlesList.ItemsSource = null;
