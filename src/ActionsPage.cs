@@ -113,7 +113,7 @@ namespace ShopManager
             _lblMaintenance = new Label
             {
                 Text = L10nExtension.L10n("Wartungsmodus", ""),
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.FromHex(Settings.colorAccent),
                 HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -149,7 +149,7 @@ namespace ShopManager
             _lblShopMessage = new Label
             {
                 Text = L10nExtension.L10n("Shop-Mitteilung", ""),
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.FromHex(Settings.colorAccent),
                 HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -161,7 +161,7 @@ namespace ShopManager
 
             _lblShopMessageText = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.FromHex(Settings.colorPrimary),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -175,7 +175,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 VerticalOptions = LayoutOptions.Center,
                 Text = L10nExtension.L10n("Bearbeiten", ""),
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 Command = new Command(async () =>
                 {
                     var result = await UserDialogs.Instance.PromptAsync(new PromptConfig()

@@ -284,11 +284,11 @@ namespace ShopManager
             
             if (filters != null && filters.IsSelected)
             {
-                if (filters.Dispatch.Id != "-999") request.AddParameter("filter[dispatch]", filters.Dispatch.Id);
-                if (filters.OrderStatus.Id != "-999") request.AddParameter("filter[orderstatus]", filters.OrderStatus.Id);
-                if (filters.PaymentMean.Id != "-999") request.AddParameter("filter[paymentmean]", filters.PaymentMean.Id);
-                if (filters.PaymentStatus.Id != "-999") request.AddParameter("filter[paymentstatus]", filters.PaymentStatus.Id);
-                if (filters.DeliveryStatus.Id != "-999") request.AddParameter("filter[deliverystatus]", filters.DeliveryStatus.Id);
+                if (filters.Dispatch.Id != SelectedFilters.SelectedAllId) request.AddParameter("filter[dispatch]", filters.Dispatch.Id);
+                if (filters.OrderStatus.Id != SelectedFilters.SelectedAllId) request.AddParameter("filter[orderstatus]", filters.OrderStatus.Id);
+                if (filters.PaymentMean.Id != SelectedFilters.SelectedAllId) request.AddParameter("filter[paymentmean]", filters.PaymentMean.Id);
+                if (filters.PaymentStatus.Id != SelectedFilters.SelectedAllId) request.AddParameter("filter[paymentstatus]", filters.PaymentStatus.Id);
+                if (filters.DeliveryStatus.Id != SelectedFilters.SelectedAllId) request.AddParameter("filter[deliverystatus]", filters.DeliveryStatus.Id);
             }
             
             request.RequestFormat = DataFormat.Json;

@@ -75,7 +75,7 @@ namespace ShopManager
         {
             // Base font size is 19 on tablets and 17 elsewhere; the name uses it + 2 (21 or 19)
             // and the stock input + 8 (27 or 25).
-            var fontsize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17;
+            var fontsize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig;
 
             _btnSave = new Button
             {

@@ -65,8 +65,8 @@ namespace ShopManager
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
-                WidthRequest = Device.Idiom == TargetIdiom.Tablet ? 60 : 45,
-                HeightRequest = Device.Idiom == TargetIdiom.Tablet ? 60 : 45,
+                WidthRequest = Device.Idiom == TargetIdiom.Tablet ? Settings.ImageSizeTablet : Settings.ImageSizePhone,
+                HeightRequest = Device.Idiom == TargetIdiom.Tablet ? Settings.ImageSizeTablet : Settings.ImageSizePhone,
                 Margin = new Thickness(0, 0, 3, 0),
                 Aspect = Aspect.AspectFill,
                 CacheDuration = TimeSpan.FromDays(7),
@@ -82,7 +82,7 @@ namespace ShopManager
             // Bind Content
             textLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.None,
                 TextColor = Color.FromHex(Settings.colorText),
                 HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -92,7 +92,7 @@ namespace ShopManager
 
             detailLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
                 TextColor = Color.FromHex(Settings.colorGray),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 LineBreakMode = LineBreakMode.TailTruncation
@@ -102,7 +102,7 @@ namespace ShopManager
 
             rightLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 TextColor = Color.FromHex(Settings.colorAccent),
                 FontAttributes = FontAttributes.Bold,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
@@ -119,7 +119,7 @@ namespace ShopManager
 
             rightDetailLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
                 TextColor = Color.FromHex(Settings.colorGray),
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 MinimumWidthRequest = 150,
@@ -187,7 +187,7 @@ namespace ShopManager
             // Bind Content
             textLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.FromHex(Settings.colorText),
                 HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -198,7 +198,7 @@ namespace ShopManager
 
             detailLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
                 TextColor = Color.FromHex(Settings.colorText),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 LineBreakMode = LineBreakMode.TailTruncation
@@ -208,7 +208,7 @@ namespace ShopManager
 
             rightLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 TextColor = Color.FromHex(Settings.colorAccent),
                 FontAttributes = FontAttributes.Bold,
                 HorizontalOptions = LayoutOptions.EndAndExpand,

@@ -54,8 +54,8 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand,
-				WidthRequest = Device.Idiom == TargetIdiom.Tablet ? 60 : 45,
-				HeightRequest = Device.Idiom == TargetIdiom.Tablet ? 60 : 45,
+				WidthRequest = Device.Idiom == TargetIdiom.Tablet ? Settings.ImageSizeTablet : Settings.ImageSizePhone,
+				HeightRequest = Device.Idiom == TargetIdiom.Tablet ? Settings.ImageSizeTablet : Settings.ImageSizePhone,
 				Margin = new Thickness(0, 0, 3, 0),
 				Aspect = Aspect.AspectFill,
 				CacheDuration = TimeSpan.FromDays(7),
@@ -70,7 +70,7 @@ namespace ShopManager
 
 			textLabel = new Label
 			{
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				FontAttributes = FontAttributes.None,
 				HorizontalOptions = LayoutOptions.StartAndExpand,
 				MinimumWidthRequest = 170
@@ -81,7 +81,7 @@ namespace ShopManager
 
 			detailLabel = new Label
 			{
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				TextColor = Color.FromHex(Settings.colorGray),
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				LineBreakMode = LineBreakMode.TailTruncation
@@ -90,7 +90,7 @@ namespace ShopManager
 
 			rightLabel = new Label
 			{
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.FromHex(Settings.colorAccent),
 				HorizontalOptions = LayoutOptions.EndAndExpand,
@@ -104,7 +104,7 @@ namespace ShopManager
 
 			rightDetailLabel = new Label
 			{
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				TextColor = Color.FromHex(Settings.colorGray),
 				HorizontalOptions = LayoutOptions.EndAndExpand,
 				MinimumWidthRequest = 150

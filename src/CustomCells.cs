@@ -191,7 +191,7 @@ namespace ShopManager
             posLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? ShopManager.Settings.FontSizeTabletSmall : ShopManager.Settings.FontSizePhoneSmall,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.FromHex(ShopManager.Settings.colorAccent),
                 WidthRequest = 20,
@@ -219,7 +219,7 @@ namespace ShopManager
             textLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? ShopManager.Settings.FontSizeTabletBig : ShopManager.Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.FromHex(ShopManager.Settings.colorText),
                 MinimumWidthRequest = 170,
@@ -229,7 +229,7 @@ namespace ShopManager
             detailLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? ShopManager.Settings.FontSizeTabletBig : ShopManager.Settings.FontSizePhoneBig,
                 TextColor = Color.FromHex(ShopManager.Settings.colorGray),
                 LineBreakMode = LineBreakMode.TailTruncation
             };
@@ -237,7 +237,7 @@ namespace ShopManager
             rightLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.EndAndExpand,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? ShopManager.Settings.FontSizeTabletBig : ShopManager.Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.FromHex(ShopManager.Settings.colorAccent),
                 LineBreakMode = LineBreakMode.WordWrap,
@@ -247,7 +247,7 @@ namespace ShopManager
             rightDetailLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.EndAndExpand,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? ShopManager.Settings.FontSizeTabletBig : ShopManager.Settings.FontSizePhoneBig,
                 TextColor = Color.FromHex(ShopManager.Settings.colorGray),
                 MinimumWidthRequest = 150
             };

@@ -59,7 +59,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 FontAttributes = FontAttributes.Bold,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 19 : 17),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig),
                 TextColor = Color.FromHex(Settings.colorAccent),
             };
             _customerName.SetBinding(Label.TextProperty, new Binding("Data.Billing.FullName"));
@@ -69,7 +69,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 FontAttributes = FontAttributes.None,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 15 : 13),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall),
                 TextColor = Color.FromHex(Settings.colorText),
             };
             _address.SetBinding(Label.TextProperty, new Binding("Data.Billing.FullAddress"));
@@ -82,7 +82,7 @@ namespace ShopManager
                 BorderColor = Color.FromHex(Settings.colorBackgroundButton),
                 BorderWidth = 1,
                 TextColor = Color.FromHex(Settings.colorText),
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 15 : 13),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall),
                 FontAttributes = FontAttributes.Bold,
                 Text = "  " + "E-Mail".L10n() + "  ",
                 Command = new Command(obj => SendMail((string)obj))
@@ -97,7 +97,7 @@ namespace ShopManager
                 BorderColor = Color.FromHex(Settings.colorBackgroundButton),
                 BorderWidth = 1,
                 TextColor = Color.FromHex(Settings.colorText),
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 15 : 13),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall),
                 FontAttributes = FontAttributes.Bold,
                 Text = "  " + "Phone".L10n() + "  ",
                 IsVisible = false,
@@ -113,7 +113,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 FontAttributes = FontAttributes.None,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 19 : 17),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig),
                 TextColor = Color.FromHex(Settings.colorText),
             };
             _birthday.SetBinding(Label.TextProperty, new Binding("Data.BirthdayFormatted"));
@@ -123,7 +123,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 FontAttributes = FontAttributes.None,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 19 : 17),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig),
                 TextColor = Color.FromHex(Settings.colorText),
             };
             _comment.SetBinding(Label.TextProperty, new Binding("Data.InternalComment"));
@@ -159,8 +159,8 @@ namespace ShopManager
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 Children =
                 {
-                    this.TitleLabel("birthday".L10n(), _birthday, (Device.Idiom == TargetIdiom.Tablet ? 15 : 13)),
-                    this.TitleLabel("internalcomment".L10n(), _comment, (Device.Idiom == TargetIdiom.Tablet ? 15 : 13))
+                    this.TitleLabel("birthday".L10n(), _birthday, (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall)),
+                    this.TitleLabel("internalcomment".L10n(), _comment, (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall))
                 }
             };
 

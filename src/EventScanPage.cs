@@ -121,7 +121,7 @@ namespace ShopManager
                 BackgroundColor = Color.FromHex(Settings.colorBackground),
                 TextColor = Color.FromHex(Settings.colorAccent),
                 BorderWidth = 1,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 Command = new Command(() => {
                     ScanEventCode();

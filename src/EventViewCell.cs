@@ -150,7 +150,7 @@ namespace ShopManager
 			// secondary text.
 			textLabel = new Label
 			{
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.FromHex(Settings.colorText),
 				HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -159,7 +159,7 @@ namespace ShopManager
 			};
 			detailLabel = new Label
 			{
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				TextColor = Color.FromHex(Settings.colorGray),
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				LineBreakMode = LineBreakMode.TailTruncation
@@ -167,7 +167,7 @@ namespace ShopManager
 
 			rightLabel = new Label
 			{
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.FromHex(Settings.colorAccent),
 				HorizontalOptions = LayoutOptions.EndAndExpand,
@@ -177,7 +177,7 @@ namespace ShopManager
 
 			rightDetailLabel = new Label
 			{
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				TextColor = Color.FromHex(Settings.colorGray),
 				HorizontalOptions = LayoutOptions.EndAndExpand,
 				MinimumWidthRequest = 150
@@ -188,7 +188,7 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.Start,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				BackgroundColor = Color.FromHex(Settings.colorPrimary),
 				TextColor = Color.FromHex(Settings.colorTextInverse)
 			};
@@ -198,7 +198,7 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.Start,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				BackgroundColor = Color.FromHex(Settings.colorAccent),
 				TextColor = Color.FromHex(Settings.colorTextInverse)
 			};

@@ -263,7 +263,7 @@ namespace ShopManager
         private void ProcessNotification(IDictionary<string, object> data) 
         {
             // message type
-            int type = 1;
+            int type = Api.NOTIFICATION_MSG;
             if (data.ContainsKey("gcm.notification.type")) {
                 // Int16.Parse throws on a value that is not numeric or outside the Int16 range,
                 // and this runs inside the notification event handler.

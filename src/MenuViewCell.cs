@@ -71,7 +71,7 @@ namespace ShopManager
 
             _titleLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 VerticalOptions = LayoutOptions.Center,
                 MinimumWidthRequest = 170,
@@ -82,7 +82,7 @@ namespace ShopManager
 
             _switchLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 VerticalOptions = LayoutOptions.Center,
                 MinimumWidthRequest = 170,
@@ -99,7 +99,7 @@ namespace ShopManager
 
             _textLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 VerticalOptions = LayoutOptions.Center,
                 MinimumWidthRequest = 170,
@@ -110,7 +110,7 @@ namespace ShopManager
 
             _inputLabel = new Label
             {
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 VerticalOptions = LayoutOptions.Center,
                 MinimumWidthRequest = 170,

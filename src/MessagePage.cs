@@ -64,7 +64,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 WidthRequest = 25,
                 HeightRequest = 25,
-                Source = _type == 1 ? "icon_info" : (_type == 2 ? "icon_order" : "")
+                Source = _type == Api.NOTIFICATION_MSG ? "icon_info" : (_type == Api.NOTIFICATION_ORDER ? "icon_order" : "")
             };
 
             _btnOk = new Button

@@ -109,7 +109,7 @@ namespace ShopManager
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				TextColor = Color.FromHex(Settings.colorAccent),
 			};
 			_customerName.SetBinding(Label.TextProperty, "Customer.Shipping.FullName");
@@ -128,7 +128,7 @@ namespace ShopManager
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				TextColor = Color.FromHex(Settings.colorPrimary),
 			};
 			_shipping.SetBinding(Label.TextProperty, "Customer.Shipping.Address");
@@ -144,7 +144,7 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				TextColor = Color.FromHex(Settings.colorGray),
 			};
 			_orderDate.SetBinding(Label.TextProperty, "OrderDateFormatted");
@@ -153,7 +153,7 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				TextColor = Color.FromHex(Settings.colorText),
 				Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletNoTop : Settings.PaddingPhoneNoTop
 			};
@@ -163,7 +163,7 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				TextColor = Color.FromHex(Settings.colorAccent),
 				Text = "Gesamt:".L10n()
 			};
@@ -172,7 +172,7 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.EndAndExpand,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				TextColor = Color.FromHex(Settings.colorAccent),
 			};
 			_total.SetBinding(Label.TextProperty, "OrderAmountFormatted");
@@ -185,7 +185,7 @@ namespace ShopManager
 				BorderColor = Color.FromHex(Settings.colorBackgroundButton),
 				BorderWidth = 1,
 				TextColor = Color.FromHex(Settings.colorPrimary),
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				FontAttributes = FontAttributes.Bold,
 				Text = $"  {"E-Mail".L10n()}  ",
 				Command = new Command((obj) =>
@@ -205,7 +205,7 @@ namespace ShopManager
 				BorderColor = Color.FromHex(Settings.colorBackgroundButton),
 				BorderWidth = 1,
 				TextColor = Color.FromHex(Settings.colorPrimary),
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				FontAttributes = FontAttributes.Bold,
 				Text = $"  {"Phone".L10n()}  ",
 				IsVisible = false,
@@ -225,7 +225,7 @@ namespace ShopManager
 				HorizontalOptions = LayoutOptions.EndAndExpand,
 				VerticalOptions = LayoutOptions.EndAndExpand,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
 				TextColor = Color.FromHex(Settings.colorAccent),
 			};
 			_partnerId.SetBinding(Label.TextProperty, "PartnerIdFormatted");
@@ -303,7 +303,7 @@ namespace ShopManager
 				HorizontalOptions = LayoutOptions.StartAndExpand,
 				VerticalOptions = LayoutOptions.Center,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				TextColor = Color.FromHex(Settings.colorGray),
 				Text = "Zahlung:".L10n()
 			};
@@ -313,7 +313,7 @@ namespace ShopManager
 				HorizontalOptions = LayoutOptions.StartAndExpand,
 				VerticalOptions = LayoutOptions.Center,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				TextColor = Color.FromHex(Settings.colorGray),
 				Text = "Bestellstatus:".L10n()
 			};
@@ -323,7 +323,7 @@ namespace ShopManager
 				HorizontalOptions = LayoutOptions.StartAndExpand,
 				VerticalOptions = LayoutOptions.Center,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				TextColor = Color.FromHex(Settings.colorGray),
 				Text = "Versandstatus:".L10n()
 			};
@@ -333,7 +333,7 @@ namespace ShopManager
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Center,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				TextColor = Color.FromHex(Settings.colorAccent),
 			};
 			_dispatchName.SetBinding(Label.TextProperty, "Dispatch.Name");
@@ -343,7 +343,7 @@ namespace ShopManager
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Center,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				TextColor = Color.FromHex(Settings.colorPrimary),
 			};
 			// Shopware 6 data names the payment method in Name, other shops in Description.
@@ -360,7 +360,7 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.End,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletSmall : Settings.PaddingPhoneSmall,
 				BorderWidth = 1,
 				CornerRadius = 0,
@@ -375,7 +375,7 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.End,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletSmall : Settings.PaddingPhoneSmall,
 				HeightRequest = 25,
 				BorderWidth = 1,
@@ -390,7 +390,7 @@ namespace ShopManager
 			{
 				HorizontalOptions = LayoutOptions.End,
 				FontAttributes = FontAttributes.Bold,
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
 				Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletSmall : Settings.PaddingPhoneSmall,
 				HeightRequest = 25,
 				BorderWidth = 1,
@@ -413,7 +413,7 @@ namespace ShopManager
 						{
 							Orientation = StackOrientation.Horizontal,
 							HorizontalOptions = LayoutOptions.FillAndExpand,
-							Spacing = Device.Idiom == TargetIdiom.Tablet ? 25 : 15,
+							Spacing = Device.Idiom == TargetIdiom.Tablet ? Settings.SpacingTablet : Settings.SpacingPhone,
 							Children = {
 								_lblPayment,
 								_paymentMean,
@@ -432,7 +432,7 @@ namespace ShopManager
 					{
 						Orientation = StackOrientation.Horizontal,
 						HorizontalOptions = LayoutOptions.FillAndExpand,
-						Spacing = Device.Idiom == TargetIdiom.Tablet ? 25 : 15,
+						Spacing = Device.Idiom == TargetIdiom.Tablet ? Settings.SpacingTablet : Settings.SpacingPhone,
 						Children = {
 								_lblDeliveryStatus,
 								_dispatchName,
@@ -445,7 +445,7 @@ namespace ShopManager
 					{
 						Orientation = StackOrientation.Horizontal,
 						HorizontalOptions = LayoutOptions.FillAndExpand,
-						Spacing = Device.Idiom == TargetIdiom.Tablet ? 25 : 15,
+						Spacing = Device.Idiom == TargetIdiom.Tablet ? Settings.SpacingTablet : Settings.SpacingPhone,
 						Children = {
 								_lblOrderStatus,
 								_orderStatus
@@ -460,7 +460,7 @@ namespace ShopManager
 					{
 						Orientation = StackOrientation.Horizontal,
 						HorizontalOptions = LayoutOptions.FillAndExpand,
-						Spacing = Device.Idiom == TargetIdiom.Tablet ? 25 : 15,
+						Spacing = Device.Idiom == TargetIdiom.Tablet ? Settings.SpacingTablet : Settings.SpacingPhone,
 						Children = {
 								_lblOrderStatus,
 								_dispatchName,

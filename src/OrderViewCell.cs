@@ -13,7 +13,7 @@ namespace ShopManager
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 MinimumWidthRequest = 170,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 19 : 17),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig),
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.FromHex(Settings.colorText),
                 LineBreakMode = LineBreakMode.TailTruncation
@@ -23,7 +23,7 @@ namespace ShopManager
             detailLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 15 : 13),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall),
                 TextColor = Color.FromHex(Settings.colorGray),
                 LineBreakMode = LineBreakMode.TailTruncation
             };
@@ -32,7 +32,7 @@ namespace ShopManager
             rightLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.EndAndExpand,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 19 : 17),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig),
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.FromHex(Settings.colorAccent),
                 LineBreakMode = LineBreakMode.WordWrap,
@@ -43,7 +43,7 @@ namespace ShopManager
             rightDetailLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.EndAndExpand,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 15 : 13),
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall),
                 TextColor = Color.FromHex(Settings.colorGray),
                 MinimumWidthRequest = 150
             };
@@ -53,7 +53,7 @@ namespace ShopManager
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 15 : 13) - 1,
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall) - 1,
                 BackgroundColor = Color.FromHex(Settings.colorBackground),
                 TextColor = Color.FromHex(Settings.colorPrimary)
             };
@@ -63,7 +63,7 @@ namespace ShopManager
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                FontSize = (Device.Idiom == TargetIdiom.Tablet ? 15 : 13) - 1,
+                FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall) - 1,
                 BackgroundColor = Color.FromHex(Settings.colorBackground),
                 TextColor = Color.FromHex(Settings.colorAccent)
             };
@@ -93,7 +93,7 @@ namespace ShopManager
                 {
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
-                    FontSize = (Device.Idiom == TargetIdiom.Tablet ? 15 : 13) - 1,
+                    FontSize = (Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall) - 1,
                     BackgroundColor = Color.FromHex(Settings.colorBackground),
                     TextColor = Color.FromHex(Settings.colorAccentLight)
                 };

@@ -118,7 +118,7 @@ namespace ShopManager
 
             HorizontalOptions = LayoutOptions.FillAndExpand;
 
-            if(Device.RuntimePlatform == "Android")
+            if(Device.RuntimePlatform == Device.Android)
             {
                 Padding = new Thickness(3, 3);
                 MinimumWidthRequest = 40;

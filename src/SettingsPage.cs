@@ -39,7 +39,7 @@ namespace ShopManager
             _btnOk = new Button
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 BorderColor = Color.FromHex(Settings.colorBorder),
                 BackgroundColor = Color.FromHex(Settings.colorAccent),
@@ -54,7 +54,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 TextColor = Color.FromHex(Settings.colorText),
                 Text = "Zugriffsschutz mit Fingerabdruck\n(falls unterstützt)".L10n(),
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig
             };
 
             // The switch starts from the stored value, which is read only once here; a change made
@@ -77,7 +77,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 TextColor = Color.FromHex(Settings.colorText),
                 Text = "Dark-Mode nie verwenden\n(App-Neustart erforderlich)".L10n(),
-				FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17
+				FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig
             };
 
             _swUseDarkMode = new Xamarin.Forms.Switch
@@ -103,7 +103,7 @@ namespace ShopManager
                 VerticalOptions = LayoutOptions.End,
                 TextColor = Color.FromHex(Settings.colorText),
                 Text = "App-Version".L10n() + ": " + App.GetAppVersion(),
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 HorizontalTextAlignment = TextAlignment.End
             };
@@ -117,7 +117,7 @@ namespace ShopManager
                 Orientation = StackOrientation.Vertical,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Children = {
-                    new Label { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.Start, Text = "App Einstellungen".L10n(), TextColor = Color.FromHex(Settings.colorPrimary), FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17, FontAttributes = FontAttributes.Bold, HeightRequest = 25 },
+                    new Label { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.Start, Text = "App Einstellungen".L10n(), TextColor = Color.FromHex(Settings.colorPrimary), FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig, FontAttributes = FontAttributes.Bold, HeightRequest = 25 },
                     this.Spacer(25),
                     new StackLayout { Orientation = StackOrientation.Vertical, VerticalOptions = LayoutOptions.StartAndExpand, Spacing = 15, Children = {
                         new StackLayout { Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.StartAndExpand, Children = {

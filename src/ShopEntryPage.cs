@@ -94,7 +94,7 @@ namespace ShopManager
                 BackgroundColor = Color.FromHex(Settings.colorBackground),
                 TextColor = Color.FromHex(Settings.colorAccent),
                 BorderWidth = 1d,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 Text = L10nExtension.L10n("Schließen"),
                 Command = closeCommand
             };
@@ -136,7 +136,7 @@ namespace ShopManager
                 Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletSmall : Settings.PaddingPhoneSmall,
                 TextColor = Color.FromHex(Settings.colorText),
                 VerticalOptions = LayoutOptions.EndAndExpand,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
                 Text = L10nExtension.L10n("Shop-Name"),
                 Margin = new Thickness(0, 15, 0, 0)
             };
@@ -148,7 +148,7 @@ namespace ShopManager
                 Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletSmall : Settings.PaddingPhoneSmall,
                 TextColor = Color.FromHex(Settings.colorTextInverse),
                 VerticalOptions = LayoutOptions.End,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Color.FromHex(Settings.colorLightPrimary),
             };
@@ -160,7 +160,7 @@ namespace ShopManager
                 Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletSmall : Settings.PaddingPhoneSmall,
                 TextColor = Color.FromHex(Settings.colorText),
                 VerticalOptions = LayoutOptions.End,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
                 Text = L10nExtension.L10n("Shop-Titel")
             };
             _lblShopTitle.SetBinding(VisualElement.IsVisibleProperty, new Binding(path: "HasTitle"));
@@ -169,7 +169,7 @@ namespace ShopManager
                 Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletSmall : Settings.PaddingPhoneSmall,
                 TextColor = Color.FromHex(Settings.colorTextInverse),
                 VerticalOptions = LayoutOptions.End,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Color.FromHex(Settings.colorLightPrimary),
             };
@@ -181,7 +181,7 @@ namespace ShopManager
                 Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletSmall : Settings.PaddingPhoneSmall,
                 TextColor = Color.FromHex(Settings.colorText),
                 VerticalOptions = LayoutOptions.End,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
                 Text = L10nExtension.L10n("Shopware-Version")
             };
             _lblShopVersion.SetBinding(VisualElement.IsVisibleProperty, new Binding(path: "HasVersion"));
@@ -190,7 +190,7 @@ namespace ShopManager
                 Padding = Device.Idiom == TargetIdiom.Tablet ? Settings.PaddingTabletSmall : Settings.PaddingPhoneSmall,
                 TextColor = Color.FromHex(Settings.colorTextInverse),
                 VerticalOptions = LayoutOptions.End,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Color.FromHex(Settings.colorLightPrimary),
             };
@@ -203,7 +203,7 @@ namespace ShopManager
                 TextColor = Color.FromHex(Settings.colorText),
                 VerticalOptions = LayoutOptions.End,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 15 : 13,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall,
                 Text = L10nExtension.L10n("Api-Version")
             };
             _lblApiVersion.SetBinding(VisualElement.IsVisibleProperty, new Binding(path: "HasVersion"));
@@ -213,7 +213,7 @@ namespace ShopManager
                 TextColor = Color.FromHex(Settings.colorTextInverse),
                 VerticalOptions = LayoutOptions.End,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Color.FromHex(Settings.colorLightPrimary),
             };
@@ -228,7 +228,7 @@ namespace ShopManager
                 BorderColor = Color.FromHex(Settings.colorAccent),
                 TextColor = Color.FromHex(Settings.colorAccent),
                 BorderWidth = 1d,
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 IsVisible = !_addDemoShop,
                 Command = new Command(() => { scanQRCode();}),
@@ -244,7 +244,7 @@ namespace ShopManager
                 BackgroundColor = Color.FromHex(Settings.colorAccent),
                 Text = L10nExtension.L10n($"Verbindung prüfen"),
                 TextColor = Color.FromHex(Settings.colorTextInverse),
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 Command = new Command(() => { CheckShop(_eShophost.Text, _eApiKey.Text); })
             };
@@ -255,7 +255,7 @@ namespace ShopManager
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 BackgroundColor = Color.FromHex(Settings.colorBackground),
                 TextColor = Color.FromHex(Settings.colorAccent),
-                FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                 FontAttributes = FontAttributes.Bold,
                 Text = _shopConfig.IsEventsShop ? L10nExtension.L10n("eventshop") : "",
                 IsVisible = _shopConfig.IsEventsShop,
@@ -373,7 +373,7 @@ namespace ShopManager
                         HorizontalOptions = LayoutOptions.CenterAndExpand,
                         Text = _shopConfig.IsActive? L10nExtension.L10n("Shop bearbeiten"): L10nExtension.L10n("Neuen Shop hinzufügen"),
                         TextColor = Color.FromHex(Settings.colorPrimary),
-                        FontSize = Device.Idiom == TargetIdiom.Tablet ? 19 : 17,
+                        FontSize = Device.Idiom == TargetIdiom.Tablet ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig,
                         FontAttributes = FontAttributes.Bold,
                         HeightRequest = 25
                     },
@@ -499,12 +499,12 @@ namespace ShopManager
             }
 
             string apiUrlString = "";
-            // The two key formats call different endpoints. The interpolated "{version}" yields
-            // that literal placeholder in the path, so the braces reach the URI check unchanged.
+            // The two key formats call different endpoints. The Shopware 6 path keeps its literal
+            // "{version}" placeholder, so the braces reach the URI check unchanged.
             if (Api.IsShopware6Key(apikey))
-                apiUrlString = $"{host}/api/v{"{version}"}/elririx/shopmanager/shop";
+                apiUrlString = $"{host}{Api.API_SHOPCONFIG6}";
             else
-                apiUrlString = $"{host}/api/shopmanager/shop";
+                apiUrlString = $"{host}{Api.API_SHOPCONFIG}";
 
             // This only checks that the text forms an absolute URI; whether the shop answers is
             // learned from the request below.

@@ -10,11 +10,11 @@ namespace ShopManager
     public class State
     {
         /// <summary>
-        /// The "-999" Id marks the "all" entry.
+        /// SelectedFilters.SelectedAllId marks the "all" entry.
         /// </summary>
-        public String Id { get; set; } = "-999";
-        public String Name { get; set; } = "- alle -";
-        public String Description { get; set; } = "- alle -";
+        public String Id { get; set; } = SelectedFilters.SelectedAllId;
+        public String Name { get; set; } = SelectedFilters.SelectedAll;
+        public String Description { get; set; } = SelectedFilters.SelectedAll;
     }
 
     public class StatesData : ApiResponse

@@ -812,7 +812,7 @@ namespace ShopManager
                 return;
             }
 
-            Version minPluginVersion = new Version(Api.IsShopware6 ? "1.0.8" : "1.2.7");
+            Version minPluginVersion = new Version(Api.IsShopware6 ? Api.MINIMUM_REQUIRED_VERSION6 : Api.MINIMUM_REQUIRED_VERSION);
             // A version that Version cannot read, for example one part or a suffix as in "2" or
             // "1.3.0-beta", is not compared and shows no notice.
             Version.TryParse(PluginVersion, out Version actualPluginVersion);

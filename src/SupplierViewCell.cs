@@ -29,13 +29,13 @@ namespace ShopManager
 			
 			// Tail truncation keeps long supplier names to one line so the total on the right
 			// keeps its space.
-			this.textLabel = new Label() { FontSize = (Device.Idiom == TargetIdiom.Tablet) ? 19 : 17 , FontAttributes = FontAttributes.Bold, TextColor = Color.FromHex(Settings.colorText), HorizontalOptions = LayoutOptions.StartAndExpand, MinimumWidthRequest=170, LineBreakMode= LineBreakMode.TailTruncation };
+			this.textLabel = new Label() { FontSize = (Device.Idiom == TargetIdiom.Tablet) ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig , FontAttributes = FontAttributes.Bold, TextColor = Color.FromHex(Settings.colorText), HorizontalOptions = LayoutOptions.StartAndExpand, MinimumWidthRequest=170, LineBreakMode= LineBreakMode.TailTruncation };
 			this.textLabel.SetBinding(Label.TextProperty, new Binding("SupplierName"));
 
-			this.detailLabel = new Label() { FontSize = (Device.Idiom == TargetIdiom.Tablet) ? 15 : 13, TextColor = Color.FromHex(Settings.colorText), HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation };
+			this.detailLabel = new Label() { FontSize = (Device.Idiom == TargetIdiom.Tablet) ? Settings.FontSizeTabletSmall : Settings.FontSizePhoneSmall, TextColor = Color.FromHex(Settings.colorText), HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation };
 			this.detailLabel.SetBinding(Label.TextProperty, new Binding("OrdersFormatted"));
 
-			this.rightLabel = new Label() { FontSize = (Device.Idiom == TargetIdiom.Tablet) ? 19 : 17, FontAttributes = FontAttributes.Bold, TextColor = Color.FromHex(Settings.colorAccent), HorizontalOptions = LayoutOptions.EndAndExpand, LineBreakMode = LineBreakMode.WordWrap, MinimumWidthRequest = 150 };
+			this.rightLabel = new Label() { FontSize = (Device.Idiom == TargetIdiom.Tablet) ? Settings.FontSizeTabletBig : Settings.FontSizePhoneBig, FontAttributes = FontAttributes.Bold, TextColor = Color.FromHex(Settings.colorAccent), HorizontalOptions = LayoutOptions.EndAndExpand, LineBreakMode = LineBreakMode.WordWrap, MinimumWidthRequest = 150 };
 			// TotalFormatted is already a string, so the N0 here leaves it unchanged and only
 			// appends the shop's currency symbol, e.g. "12,345" becomes "12,345 €". The symbol is
 			// fixed when the cell is built.

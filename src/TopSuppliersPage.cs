@@ -105,7 +105,7 @@ namespace ShopManager
             var buttonHeight = 50;
             // On iPhones the period buttons are 40 high instead of 50, leaving more room for the
             // list.
-            if (Device.Idiom == TargetIdiom.Phone && Device.RuntimePlatform == "iOS")
+            if (Device.Idiom == TargetIdiom.Phone && Device.RuntimePlatform == Device.iOS)
             {
                 buttonHeight = 40;
             }

@@ -131,7 +131,7 @@ namespace ShopManager
                 {
                     Settings.OpenCount++;
 
-                    if (Settings.OpenCount == 25)
+                    if (Settings.OpenCount == Api.OPENCOUNT_RATING)
                     {
                         await Plugin.StoreReview.CrossStoreReview.Current.RequestReview(false);
                     }
