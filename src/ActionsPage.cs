@@ -245,8 +245,8 @@ namespace ShopManager
                 if (targetType != null)
                 {
                     // A second constructor argument is passed only when both payloads are set. All
-                    // entries here use null for Payload2, so each target page is built with the
-                    // shop alone.
+                    // entries here set both, so each target page is built with its title and the
+                    // shop.
                     if (menuItem.Payload1 != "" && menuItem.Payload2 != null)
                         Navigation.PushAsync((Page)Activator.CreateInstance(targetType, new object[] { menuItem.Payload1, menuItem.Payload2 }));
                     else

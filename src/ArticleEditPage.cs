@@ -55,13 +55,13 @@ namespace ShopManager
         {
             // The final true argument is passed through to Api.getArticles as given; only the
             // first returned entry is used.
-            ArticleData a = await Api.getArticles(_shop.ShopId, articleNumber, true);
+            ArticleData articleData = await Api.getArticles(_shop.ShopId, articleNumber, true);
             // If the shop returns no match, the page binds to an empty Article, and _article keeps
             // the values it came in with.
             _editedArticle = new Article();
-            if (a.Data.Count > 0)
+            if (articleData.Data.Count > 0)
             {
-                _editedArticle = a.Data[0];
+                _editedArticle = articleData.Data[0];
                 // The caller's article is refreshed with the server state straight away, so even a
                 // cancelled edit leaves it holding the latest fetched values.
                 _article.CopyFrom(_editedArticle);

@@ -174,13 +174,13 @@ namespace ShopManager
                 Orientation = StackOrientation.Vertical
             };
 
-            StackLayout tdr = new StackLayout()
+            StackLayout textLayout = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Orientation = StackOrientation.Vertical
             };
 
-            StackLayout rr = new StackLayout()
+            StackLayout rightLayout = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.End,
                 Orientation = StackOrientation.Vertical
@@ -276,7 +276,7 @@ namespace ShopManager
             checkedInBox = new Xamarin.Forms.CheckBox();
             checkedInBox.IsEnabled = false;
 
-            StackLayout al = new StackLayout
+            StackLayout tagLayout = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -285,17 +285,17 @@ namespace ShopManager
 
             posL.Children.Add(posLabel);
             imgL.Children.Add(image);
-            tdr.Children.Add(textLabel);
-            tdr.Children.Add(detailLabel);
-            tdr.Children.Add(al);
-            rr.Children.Add(rightLabel);
-            rr.Children.Add(rightDetailLabel);
+            textLayout.Children.Add(textLabel);
+            textLayout.Children.Add(detailLabel);
+            textLayout.Children.Add(tagLayout);
+            rightLayout.Children.Add(rightLabel);
+            rightLayout.Children.Add(rightDetailLabel);
 
 
             sl.Children.Add(posL);
             sl.Children.Add(imgL);
-            sl.Children.Add(tdr);
-            sl.Children.Add(rr);
+            sl.Children.Add(textLayout);
+            sl.Children.Add(rightLayout);
             sl.Children.Add(checkedInBox);
 
             MenuItem selectionValuesMenuItem = new MenuItem

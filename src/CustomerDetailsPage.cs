@@ -19,7 +19,7 @@ namespace ShopManager
         /// Starts as an empty object and is replaced once the fetch finishes; the bindings only
         /// attach when BindingContext is set.
         /// </summary>
-        CustomerData Customer = new CustomerData();
+        CustomerData _customerData = new CustomerData();
         private Label _customerName;
         private Label _address;
         private Label _birthday;
@@ -45,10 +45,10 @@ namespace ShopManager
         private async void FetchData()
         {
             UserDialogs.Instance.ShowLoading();
-            Customer = await Api.getCustomer(_shop.ShopId, _customerNumber);
+            _customerData = await Api.getCustomer(_shop.ShopId, _customerNumber);
             // Assigning the page's BindingContext updates every binding at once, because the
             // binding paths are all rooted at "Data".
-            BindingContext = Customer;
+            BindingContext = _customerData;
             UserDialogs.Instance.HideLoading();
         }
 

@@ -100,7 +100,7 @@ namespace ShopManager
 
 		public EventViewCell(ListView list)
 		{
-			var mainLayoutSV = new StackLayout
+			var mainLayoutSL = new StackLayout
 			{
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand,
@@ -221,11 +221,11 @@ namespace ShopManager
 			rightSL.Children.Add(rightLabel);
 			rightSL.Children.Add(rightDetailLabel);
 
-			mainLayoutSV.Children.Add(imageSL);
-			mainLayoutSV.Children.Add(textSL);
-			mainLayoutSV.Children.Add(rightSL);
+			mainLayoutSL.Children.Add(imageSL);
+			mainLayoutSL.Children.Add(textSL);
+			mainLayoutSL.Children.Add(rightSL);
 
-			View = mainLayoutSV;
+			View = mainLayoutSL;
 		}
 
 		protected override void OnBindingContextChanged()

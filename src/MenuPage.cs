@@ -366,9 +366,9 @@ namespace ShopManager
             (BindingContext as ShopsViewModel).RefreshShops(list);
 
             // set datasource again - otherwise datasource will be corrupted
-            var x = BindingContext;
+            var context = BindingContext;
             BindingContext = null;
-            BindingContext = x;
+            BindingContext = context;
         }
 
         private async void ShowPage(Page page)

@@ -97,12 +97,12 @@ namespace ShopManager
 		/// </summary>
 		private async void InitScreen()
 		{
-			var tbi = new ToolbarItem
+			var refreshItem = new ToolbarItem
 			{
 				IconImageSource = "icon_refresh",
 				Command = new Command(() => { FetchData(); })
 			};
-			ToolbarItems.Add(tbi);
+			ToolbarItems.Add(refreshItem);
 
 			_customerName = new Label
 			{
@@ -530,12 +530,12 @@ namespace ShopManager
 				}
 				if (stateId != "-999")
 				{
-					var ok = await Api.setPaymentState(_fullOrder.Number, stateId);
+					var result = await Api.setPaymentState(_fullOrder.Number, stateId);
 					// A failed update only raises a warning toast. The order is still reloaded or
 					// the page left below, so the screen shows whatever the server now holds.
-					if (ok.Error != "")
+					if (result.Error != "")
 					{
-						this.ShowToast(ToastNotificationType.Warning, "Achtung".L10n(), ok.Error, TimeSpan.FromSeconds(5));
+						this.ShowToast(ToastNotificationType.Warning, "Achtung".L10n(), result.Error, TimeSpan.FromSeconds(5));
 					}
 					// For the state with id "4", the page goes back to the root instead of
 					// reloading the order. The picker is not closed here because the page itself
@@ -597,10 +597,10 @@ namespace ShopManager
 				}
 				if (stateId != "-999")
 				{
-					var ok = await Api.setOrderState(_fullOrder.Number, stateId);
-					if (ok.Error != "")
+					var result = await Api.setOrderState(_fullOrder.Number, stateId);
+					if (result.Error != "")
 					{
-						this.ShowToast(ToastNotificationType.Warning, "Achtung".L10n(), ok.Error, TimeSpan.FromSeconds(5));
+						this.ShowToast(ToastNotificationType.Warning, "Achtung".L10n(), result.Error, TimeSpan.FromSeconds(5));
 					}
 					// For the state with id "4", the page goes back to the root instead of
 					// reloading the order.
@@ -659,10 +659,10 @@ namespace ShopManager
 				}
 				if (stateId != "-999")
 				{
-					var ok = await Api.setDeliveryState(_fullOrder.Number, stateId);
-					if (ok.Error != "")
+					var result = await Api.setDeliveryState(_fullOrder.Number, stateId);
+					if (result.Error != "")
 					{
-						this.ShowToast(ToastNotificationType.Warning, "Achtung".L10n(), ok.Error, TimeSpan.FromSeconds(5));
+						this.ShowToast(ToastNotificationType.Warning, "Achtung".L10n(), result.Error, TimeSpan.FromSeconds(5));
 					}
 					// For the state with id "4", the page goes back to the root instead of
 					// reloading the order.

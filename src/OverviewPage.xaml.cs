@@ -157,7 +157,7 @@ namespace ShopManager
 			long visitors;
 			string symbol = "";
 			string currency = "";
-			bool showLoading = true;
+			bool sameCurrency = true;
 			int n = 0;
 
 			// Filter shops with customer api
@@ -169,7 +169,7 @@ namespace ShopManager
 				// Check all with same currency
 				if (n > 0 && shop.Currency != currency)
 				{
-					showLoading = false;
+					sameCurrency = false;
 				}
 				n++;
 				currency = shop.Currency;
@@ -258,7 +258,7 @@ namespace ShopManager
 			_series4.ItemsSource = data4;
 
 			// Set text
-			if (showLoading)
+			if (sameCurrency)
 				_lblSum1.Text = $"{L10nExtension.L10n("Summe", "")}: {sum1.ToString("N0")} {symbol}";
 			else
 				_lblSum1.Text = "- unterschiedliche Währungen -";

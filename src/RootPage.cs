@@ -23,7 +23,6 @@ namespace ShopManager
 
             // last shop
             var lastShop = Settings.LastShop;
-            ShopConfig shop = new ShopConfig();
             try {
                      // First() throws if no shop has that name (for example when none was saved);
                      // the catch keeps the previous Api.CurrentShop.

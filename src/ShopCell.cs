@@ -69,7 +69,7 @@ namespace ShopManager
             // file has.
             var tintTransformation = new TintTransformation { HexColor = Settings.colorText, EnableSolidColor = true };
 
-            StackLayout shoppingListLayout = new StackLayout
+            StackLayout shopLayout = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 Padding = new Thickness(10, 10, 10, 10),
@@ -85,7 +85,7 @@ namespace ShopManager
 
             // Right-hand column with the icon above the two figures. StartAndExpand keeps it at
             // the top of the row.
-            StackLayout tin = new StackLayout
+            StackLayout rightColumn = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 HorizontalOptions = LayoutOptions.End,
@@ -140,11 +140,11 @@ namespace ShopManager
 
             values.Children.Add(textLabel);
             values.Children.Add(detailLabel);
-            tin.Children.Add(typeIcon);
-            tin.Children.Add(rightLabel);
-            tin.Children.Add(rightDetailLabel);
-            shoppingListLayout.Children.Add(values);
-            shoppingListLayout.Children.Add(tin);
+            rightColumn.Children.Add(typeIcon);
+            rightColumn.Children.Add(rightLabel);
+            rightColumn.Children.Add(rightDetailLabel);
+            shopLayout.Children.Add(values);
+            shopLayout.Children.Add(rightColumn);
 
             MenuItem deleteAction = new MenuItem
             {
@@ -173,7 +173,7 @@ namespace ShopManager
                 ContextActions.Add(editAction);
             }
 
-            View = shoppingListLayout;
+            View = shopLayout;
         }
 
         protected override void OnBindingContextChanged()

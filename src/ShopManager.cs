@@ -149,13 +149,13 @@ namespace ShopManager
         public static StackLayout ShopNameView(this Page page, ShopConfig shop, Button additionalItem = null)
         {
             // GET SHOP NAME
-            string __shopname;
+            string shopName;
 
             // A title that is null or empty falls back to Shopname.
             if (shop.Shoptitle != null && shop.Shoptitle != "")
-                __shopname = shop.Shoptitle;
+                shopName = shop.Shoptitle;
             else
-                __shopname = shop.Shopname;
+                shopName = shop.Shopname;
 
             Image linkImage = new Image
             {
@@ -184,7 +184,7 @@ namespace ShopManager
                         HorizontalOptions = LayoutOptions.StartAndExpand,
                         VerticalOptions = LayoutOptions.Center,
                         Margin = new Thickness(5, 0, 5, 0),
-                        Text = __shopname,
+                        Text = shopName,
                         FontSize = 14,
                         FontAttributes = FontAttributes.Bold,
                         TextColor = Color.FromHex(Settings.colorTextInverse),

@@ -534,8 +534,8 @@ namespace ShopManager
             // The shop's time zone, not the device's, decides which day, week, month or year "now"
             // is for labels and estimates. FindSystemTimeZoneById throws if the id is unknown on
             // the device.
-            TimeZoneInfo tst = TimeZoneInfo.FindSystemTimeZoneById(_stats.TimeZone);
-            DateTime dt = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, tst);
+            TimeZoneInfo shopTimeZone = TimeZoneInfo.FindSystemTimeZoneById(_stats.TimeZone);
+            DateTime dt = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, shopTimeZone);
 
             // Data is walked in reverse, so pos counts chart columns from left to right. Column
             // pos holds Data[Count - pos - 1], and the label offsets below rely on that order.
@@ -543,15 +543,15 @@ namespace ShopManager
             {
                 // With ApiVersion 4 and above the label window shifts one extra day or month back.
                 // Example for "day" with 8 points: pos 7 gives 7 - 6 - 1 = 0, today's date.
-                int tmp = _shop.ApiVersion < 4 ? 0 : 1;
+                int labelShift = _shop.ApiVersion < 4 ? 0 : 1;
 
                 if (range == "day" || range == "")
                 {
-                    label = dt.AddDays(pos - 6 - tmp).ToString("dd.MM");
+                    label = dt.AddDays(pos - 6 - labelShift).ToString("dd.MM");
                 }
                 else if (range == "day2")
                 {
-                    label = dt.AddDays(pos - 28 - tmp).ToString("dd.MM");
+                    label = dt.AddDays(pos - 28 - labelShift).ToString("dd.MM");
                 }
                 else if (range == "week")
                 {
@@ -568,11 +568,11 @@ namespace ShopManager
                 }
                 else if (range == "month")
                 {
-                    label = dt.AddMonths(pos - 11 - tmp).ToString("MM");
+                    label = dt.AddMonths(pos - 11 - labelShift).ToString("MM");
                 }
                 else if (range == "month2")
                 {
-                    label = dt.AddMonths(pos - 23 - tmp).ToString("MM");
+                    label = dt.AddMonths(pos - 23 - labelShift).ToString("MM");
                 }
                 else if (range == "year")
                 {
@@ -816,9 +816,9 @@ namespace ShopManager
             // A version that Version cannot read, for example one part or a suffix as in "2" or
             // "1.3.0-beta", is not compared and shows no notice.
             Version.TryParse(PluginVersion, out Version actualPluginVersion);
-            int comparision = actualPluginVersion == null ? 0 : minPluginVersion.CompareTo(actualPluginVersion);
+            int comparison = actualPluginVersion == null ? 0 : minPluginVersion.CompareTo(actualPluginVersion);
             // A positive result means the minimum version is higher than the installed one.
-            if (comparision > 0)
+            if (comparison > 0)
             {
                 await DisplayAlert("New Version".L10n(), "msg.updateplugin".L10n(), "OK".L10n());
             }

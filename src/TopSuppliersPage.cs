@@ -207,17 +207,17 @@ namespace ShopManager
                 })
             };
 
-            var s = new StackLayout
+            var mainLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 Spacing = 0
             };
-            s.Children.Add(this.ShopNameView(_shop, _sortButton));
-            s.Children.Add(_suppliersList);
+            mainLayout.Children.Add(this.ShopNameView(_shop, _sortButton));
+            mainLayout.Children.Add(_suppliersList);
             // The period buttons come after the list, so they sit at the bottom below the
             // suppliers.
-            s.Children.Add(pushlist);
-            Content = s;
+            mainLayout.Children.Add(pushlist);
+            Content = mainLayout;
         }
     }
 }
