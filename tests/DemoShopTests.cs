@@ -10,7 +10,7 @@ namespace ShopManager.Tests
         }
     }
 
-    /// <summary>Job 7, and the demo shop refusing the shop actions of job 11.</summary>
+    /// <summary>Adding the demo shop, and the demo shop refusing the shop actions.</summary>
     public class DemoShopTests : IClassFixture<DemoShopApi>
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ShopManager.Tests
 {
-    /// <summary>Job 17: events, participants and the check-in answers.</summary>
+    /// <summary>Events, participants and the check-in answers.</summary>
     public class EventTests : IClassFixture<ShopApi>
     {
         readonly ShopApi _api;

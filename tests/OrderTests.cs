@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ShopManager.Tests
 {
-    /// <summary>Jobs 12 to 16: orders, order and customer details, top lists, article editing.</summary>
+    /// <summary>Orders, order and customer details, top lists, article editing.</summary>
     public class OrderTests : IClassFixture<ShopApi>
     {
         readonly ShopApi _api;

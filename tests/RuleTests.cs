@@ -13,7 +13,7 @@ namespace ShopManager.Tests
         }
     }
 
-    /// <summary>The rules that several jobs rest on, through the app's own classes.</summary>
+    /// <summary>The rules that several features rest on, through the app's own classes.</summary>
     public class RuleTests : IClassFixture<AppData>
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ShopManager.Tests
 {
-    /// <summary>Jobs 2 to 6 and 8: adding shops in every form, and the shop list.</summary>
+    /// <summary>Adding shops in every form, and the shop list.</summary>
     public class ShopTests : IClassFixture<ShopApi>
     {
         readonly ShopApi _api;

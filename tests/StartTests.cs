@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ShopManager.Tests
 {
-    /// <summary>Jobs 1 and 18 to 23: start, settings, fingerprint lock, info, push, deep link, update check.</summary>
+    /// <summary>Start, settings, fingerprint lock, info, push, deep link, update check.</summary>
     public class StartTests : IClassFixture<ShopApi>
     {
         readonly ShopApi _api;

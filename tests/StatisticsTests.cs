@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ShopManager.Tests
 {
-    /// <summary>Jobs 9 to 11: statistics, overview and shop actions.</summary>
+    /// <summary>Statistics, overview and shop actions.</summary>
     public class StatisticsTests : IClassFixture<ShopApi>
     {
         readonly ShopApi _api;
