@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ShopManager;
-using Toasts.Forms.Plugin.Abstractions;
+using Plugin.Toasts;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Syncfusion.SfChart.XForms;

@@ -1,5 +1,5 @@
-// Stand-in for the Toasts.Forms.Plugin package (Plugin.Toasts, Toasts.Forms.Plugin.Abstractions): a
-// toast shows on the device stand-in's screen. Only the members the app calls.
+// Stand-in for the Toasts.Forms.Plugin package (namespace Plugin.Toasts): a toast shows on the
+// device stand-in's screen. Only the members the app calls.
 using System;
 using System.Threading.Tasks;
 using StandIns;
@@ -26,19 +26,5 @@ namespace Plugin.Toasts
             DeviceSeam.Show($"toast {type} ({duration.TotalSeconds:0}s): {title}: {description}");
             return Task.FromResult(true);
         }
-    }
-}
-
-namespace Toasts.Forms.Plugin.Abstractions
-{
-    /// <summary>
-    /// The older name of the same toast types.
-    /// </summary>
-    public static class ToastNotificationType
-    {
-        public const global::Plugin.Toasts.ToastNotificationType Info = global::Plugin.Toasts.ToastNotificationType.Info;
-        public const global::Plugin.Toasts.ToastNotificationType Success = global::Plugin.Toasts.ToastNotificationType.Success;
-        public const global::Plugin.Toasts.ToastNotificationType Warning = global::Plugin.Toasts.ToastNotificationType.Warning;
-        public const global::Plugin.Toasts.ToastNotificationType Error = global::Plugin.Toasts.ToastNotificationType.Error;
     }
 }
