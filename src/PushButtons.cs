@@ -15,7 +15,7 @@ using Xamarin.Essentials;
 using Acr.UserDialogs;
 using Printer = System.Collections.Generic.Dictionary<string,string>;
 using Plugin.SimpleAudioPlayer;
-using Syncfusion.SfPopupLayout.XForms;
+using Syncfusion.XForms.PopupLayout;
 
 namespace ShopManager
 {

@@ -1,5 +1,5 @@
 using System;
-using Syncfusion.SfListView.XForms;
+using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;

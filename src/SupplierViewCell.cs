@@ -1,4 +1,4 @@
-using Syncfusion.SfListView.XForms;
+using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;

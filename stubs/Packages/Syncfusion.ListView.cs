@@ -79,10 +79,3 @@ namespace Syncfusion.ListView.XForms
         }
     }
 }
-
-namespace Syncfusion.SfListView.XForms
-{
-    internal class NamespacePlaceholder
-    {
-    }
-}

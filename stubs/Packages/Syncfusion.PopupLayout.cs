@@ -60,10 +60,3 @@ namespace Syncfusion.XForms.PopupLayout
         }
     }
 }
-
-namespace Syncfusion.SfPopupLayout.XForms
-{
-    internal class NamespacePlaceholder
-    {
-    }
-}
