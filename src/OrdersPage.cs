@@ -491,9 +491,9 @@ namespace ShopManager
 		private async void OpenDispatchPicker()
 		{
 			var pickerStates = new ObservableCollection<State>();
-			// "- alle -" is placed first so the user can choose "no restriction". Its Id makes
-			// SelectedFilters and the Api treat that filter as not set.
-			pickerStates.Add(new State{ Id = SelectedFilters.SelectedAllId, Name = SelectedFilters.SelectedAll, Description = SelectedFilters.SelectedAll});
+			// A new State is the "- alle -" entry, placed first so the user can choose "no
+			// restriction". Its Id makes SelectedFilters and the Api treat that filter as not set.
+			pickerStates.Add(new State());
 			foreach (State state in dispatchStates.Data)
 				pickerStates.Add(state);
 
@@ -519,7 +519,7 @@ namespace ShopManager
 		private async void OpenOrderStatusPicker()
 		{
 			var pickerStates = new ObservableCollection<State>();
-			pickerStates.Add(new State{ Id = SelectedFilters.SelectedAllId, Name = SelectedFilters.SelectedAll, Description = SelectedFilters.SelectedAll});
+			pickerStates.Add(new State());
 			foreach (State state in orderStates.Data)
 				pickerStates.Add(state);
 
@@ -541,7 +541,7 @@ namespace ShopManager
 		private async void OpenPaymentPicker()
 		{
 			var pickerStates = new ObservableCollection<State>();
-			pickerStates.Add(new State{ Id = SelectedFilters.SelectedAllId, Name = SelectedFilters.SelectedAll, Description = SelectedFilters.SelectedAll});
+			pickerStates.Add(new State());
 			foreach (State state in paymentMeans.Data)
 				pickerStates.Add(state);
 
@@ -563,7 +563,7 @@ namespace ShopManager
 		private async void OpenPaymentStatusPicker()
 		{
 			var pickerStates = new ObservableCollection<State>();
-			pickerStates.Add(new State{ Id = SelectedFilters.SelectedAllId, Name = SelectedFilters.SelectedAll, Description = SelectedFilters.SelectedAll});
+			pickerStates.Add(new State());
 			foreach (State state in paymentStates.Data)
 				pickerStates.Add(state);
 
@@ -585,7 +585,7 @@ namespace ShopManager
 		private async void OpenDeliveryStatusPicker()
 		{
 			var pickerStates = new ObservableCollection<State>();
-			pickerStates.Add(new State{ Id = SelectedFilters.SelectedAllId, Name = SelectedFilters.SelectedAll, Description = SelectedFilters.SelectedAll});
+			pickerStates.Add(new State());
 			foreach (State state in deliveryStates.Data)
 				pickerStates.Add(state);
 
